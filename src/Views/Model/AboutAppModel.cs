@@ -1,0 +1,50 @@
+using AViewer.Entitys;
+using AViewer.Entitys.Base;
+using AViewer.Service;
+using AViewer.Service.Data;
+using AViewer.Service.Operation;
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Input;
+
+namespace AViewer.Views.Model
+{
+    class AboutAppModel : BaseDialogModel<AboutApp>
+    {
+        public AboutAppModel(AboutApp window) : base(window)
+        {
+            string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            window.tbVersion.Text = version.Substring(0, version.LastIndexOf('.'));
+            window.hypHome.Click += Button_Click;
+            window.hypThank.Click += Button_Click;
+            window.hypEULA.Click += Button_Click;
+            window.hypPrivacyPolicy.Click += Button_Click;
+            // All five links share one handler, which opens each link's own NavigateUri.
+            window.hypFeedback.Click += Button_Click;
+
+            // 添加页面拖动移动
+            window.appLogo.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
+            window.tbVision.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            if (sender is Hyperlink)
+            {
+                // Opens the address with the shell's default handler, so NavigateUri must be
+                // absolute.
+                Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri));
+            }
+        }
+
+        // 窗体拖动事件
+        private void Window_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // DragMove needs the left button held down, which this preview event ensures.
+            window.DragMove();
+        }
+    }
+}
