@@ -1,5 +1,3 @@
-using AViewer.Dialog;
-using CALRONOR.Pdf.Tools;
 using System.Windows;
 using System.Windows.Controls;
 using UserControl = System.Windows.Controls.UserControl;

@@ -1,6 +1,5 @@
 using AViewer.DAL;
 using AViewer.Entitys;
-using CALRONOR.Pdf.Tools;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,4 @@
 using AViewer.Entitys;
-using AViewer.Usables;
-using CALRONOR.Pdf.Tools;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using CALRONOR.Pdf.Tools;
 using Newtonsoft.Json;
 using System.Windows.Controls;
 using System.Windows.Interop;

@@ -1,6 +1,4 @@
-using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Parsing;
 using System.Windows;
 
 namespace AViewer.Service

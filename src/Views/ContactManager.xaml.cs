@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using AViewer.Model;
 using AViewer.Component;
 
 namespace AViewer.Views

@@ -1,25 +1,16 @@
 using System.Windows;
 using System.Windows.Media.Media3D;
 using System.Windows.Controls;
-using Syncfusion.Pdf.Parsing;
 using System.Diagnostics.Contracts;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Interactive;
-using Syncfusion.Pdf;
 using System.IO;
 
-using Syncfusion.Windows.Controls.Input;
 using AViewer.Component;
-using AViewer.Model;
-using Syncfusion.Pdf.Security;
 using System.Windows.Controls.Primitives;
 using System.Runtime.InteropServices.ComTypes;
-using Syncfusion.Pdf.Barcode;
 using System.Runtime.CompilerServices;
 using System.Windows.Shapes;
 using System.Security.RightsManagement;
 using System.Windows.Media.Effects;
-using AViewer.Services;
 using System.Printing;
 using Path = System.Windows.Shapes.Path;
 using System.Management;

@@ -1,4 +1,3 @@
-using AViewer.Model;
 using System.Windows;
 
 namespace AViewer.Views

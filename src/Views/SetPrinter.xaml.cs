@@ -2,7 +2,6 @@ using AViewer.Entitys;
 using AViewer.Entitys.Base;
 using AViewer.Service;
 using AViewer.Service.Data;
-using AViewer.Service.External;
 using AViewer.Views.Model;
 using System.Windows;
 using System.Windows.Controls;

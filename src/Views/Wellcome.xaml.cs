@@ -1,4 +1,3 @@
-using AViewer.Configurations;
 using AViewer.Entitys;
 using AViewer.Entitys.Base;
 using AViewer.Service;
@@ -9,8 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using AViewer.Views.Model;
-using AViewer.Service.External.LicenseMgr;
-using AViewer.Cryptography;
 
 namespace AViewer.Views
 {

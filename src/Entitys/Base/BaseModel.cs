@@ -3,7 +3,6 @@ using AViewer.Service.Data;
 using AViewer.Tools;
 using AViewer.Views;
 using AViewer.Views.Model;
-using Microsoft.WindowsAPICodePack.Controls;
 using Newtonsoft.Json.Linq;
 using Syncfusion.Pdf.Parsing;
 using System;

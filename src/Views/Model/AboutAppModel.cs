@@ -2,7 +2,6 @@ using AViewer.Entitys;
 using AViewer.Entitys.Base;
 using AViewer.Service;
 using AViewer.Service.Data;
-using AViewer.Service.Operation;
 using System;
 using System.Diagnostics;
 using System.Reflection;

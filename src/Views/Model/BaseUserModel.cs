@@ -5,9 +5,6 @@ using AViewer.Extensions;
 using AViewer.Service;
 using AViewer.Service.Data;
 using AViewer.Tools;
-using CALRONOR.Biz.Business;
-using CALRONOR.Tools.Cryptography;
-using CALRONOR.Tools.Security;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -9,10 +9,7 @@ using AViewer.Entitys;
 using AViewer.Entitys.Base;
 using AViewer.Extensions;
 using AViewer.Tools;
-using AViewer.Views.Control;
 
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
 
 namespace AViewer.Views.Model
 {

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System.Windows.Media.Animation;
 
 using AViewer.Extensions;
-using AViewer.Views.Control;
 
 namespace AViewer.Views.Model
 {

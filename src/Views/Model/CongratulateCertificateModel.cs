@@ -1,6 +1,5 @@
 using System.Windows.Media;
 
-using AViewer.Views.Control;
 
 namespace AViewer.Views.Model
 {

@@ -7,7 +7,6 @@ using AViewer.Entitys;
 using AViewer.Extensions;
 using AViewer.Service;
 using AViewer.Service.Data;
-using AViewer.Views.Control;
 
 namespace AViewer.Views.Model
 {

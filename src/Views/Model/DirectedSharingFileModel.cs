@@ -1,4 +1,3 @@
-using AViewer.Component.Event;
 using AViewer.Component.Model;
 using AViewer.Entitys;
 using AViewer.Entitys.Base;

@@ -5,7 +5,6 @@ using AViewer.Extensions;
 using AViewer.Service;
 using AViewer.Service.Data;
 using AViewer.Tools;
-using CALRONOR.Tools.Cryptography;
 using Microsoft.Win32;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;

@@ -12,7 +12,6 @@ using AViewer.Extensions;
 using AViewer.Service;
 using AViewer.Service.Data;
 using AViewer.Tools;
-using AViewer.Views.Control;
 using AViewer.Properties;
 
 using Microsoft.Win32;
