@@ -81,6 +81,7 @@ namespace AViewer.DAL
                     FileInfo = new System.IO.FileInfo(filename),
                     IsCollected = Convert.ToBoolean(data["IsCollected"]),
                     LeaveAt = Convert.ToInt32(data["LeaveAt"]),
+                    ZoomPercentage = Convert.ToInt32(data["ZoomPercentage"]),
                     UnShow = Convert.ToBoolean(data["UnShow"]),
                     LastOpenTime = DateTime.Parse(data["LastOpenTime"].ToString()),
                     CoverImage = (byte[])data["FileCoverImage"],

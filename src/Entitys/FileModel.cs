@@ -52,9 +52,7 @@ namespace AViewer.Entitys
                         RealType = Type;
                     }
 
-                // The notification names "DocumentInfo", not "FileInfo", so only bindings on that
-                // name are refreshed.
-                OnPropertyChanged(new PropertyChangedEventArgs("DocumentInfo"));
+                OnPropertyChanged(new PropertyChangedEventArgs("FileInfo"));
             }
         }
         public bool Exists { get; set; } = true;
@@ -158,7 +156,7 @@ namespace AViewer.Entitys
         internal void Dispose()
         {
             CollectChanged = null;
-            // Setting FileInfo to null still raises the "DocumentInfo" notification but keeps the
+            // Setting FileInfo to null still raises the "FileInfo" notification but keeps the
             // type, which is reset explicitly next.
             FileInfo = null;
             Type = FileType.Unknow;

@@ -425,9 +425,8 @@ namespace AViewer.Service
                     }
                     break;
                 case PrintRange.CurrentPage:
-                    // The current page option always takes the first page of the document, counted
-                    // as 1 of 1.
-                    document.ImportPage(printDocument, getPrintPage((PdfLoadedPage)printDocument.Pages[0], 1));
+                    // The page current when the dialog opened, counted as 1 of 1.
+                    document.ImportPage(printDocument, getPrintPage((PdfLoadedPage)printDocument.Pages[printSetting.CurrentPageNumber - 1], 1));
                     break;
                 default:
                     for (int j = 0; j < printSetting.PageRange.Length; j++)

@@ -56,7 +56,7 @@ namespace AViewer.Component.Model
             object sender,
             RoutedEventArgs e)
         {
-            String btnName = ((Button)sender).Name;
+            String btnName = ((System.Windows.Controls.Primitives.ButtonBase)sender).Name;
             switch (btnName)
             {
                 case "btnAddFile":

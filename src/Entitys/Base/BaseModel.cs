@@ -198,7 +198,7 @@ namespace AViewer.Entitys.Base
                     MobileNumber = dialogModel.RegistedUser.MobileNumber,
                     LimitTo = DateTime.Today.ToString("D"),
                     Date = DateTime.Today.ToString("D"),
-                    JSHFSign = Helper.ConvertBitmapToImageSource(sfsQRCode),
+                    FENRANORSign = Helper.ConvertBitmapToImageSource(sfsQRCode),
                     Certificate = Helper.ConvertBitmapToImageSource(QRCode)
                 };
                 bulletin.DataContext = model;

@@ -554,7 +554,7 @@ namespace AViewer.Views.Model
             // Opacity is on a 0–100 scale and is turned into a fraction for PushOpacity. For
             // example, 40 becomes 0.4. This push is undone by context.Close, because there is no
             // matching Pop.
-            context.PushOpacity(WaterMarkSetting.Opacity / 100);
+            context.PushOpacity(WaterMarkSetting.Opacity / 100.0);
 
             //计算文本水印绘制坐标时，需要页面的宽度和高度 默认为A4纸尺寸 可根据需求变更
             double width = 793;

@@ -29,7 +29,7 @@ namespace AViewer.Views.Model
 
             System.Drawing.Bitmap png = Helper.GetQRCode(URL.Websit + "?f=aviewer", 100, 0,
                 System.Drawing.Color.White, System.Drawing.Color.FromArgb(255, 230, 0, 18));
-            window.imgJSHF.Source = Helper.ConvertBitmapToImageSource(png);
+            window.imgFENRANOR.Source = Helper.ConvertBitmapToImageSource(png);
 
             System.Drawing.Bitmap png2 = Helper.GetQRCode(URL.UserAddress + AppData.AppUser.UserChainID, 100, 0,
                 System.Drawing.Color.White, System.Drawing.Color.Black);
