@@ -241,6 +241,10 @@ namespace AViewer.Server
                 case "file/distributeTo":
                     {
                         JObject distribution = JObject.Parse(body);
+                        if (!records.Users.Any(u => u.UserChainID == (string)distribution["ReceiverChainID"]))
+                        {
+                            return Reply(404, null, "The receiver is not registered.");
+                        }
                         int number = records.Distributions.Count + 1;
                         JObject codes = new JObject
                         {
