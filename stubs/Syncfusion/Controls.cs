@@ -123,7 +123,6 @@ namespace Syncfusion.Windows.Tools.Controls
     public class SelectedBrushChangedEventArgs : EventArgs
     {
         public Brush OldBrush { get; internal set; }
-        public Brush NewBrush { get; internal set; }
     }
 
     /// <summary>A grid of colour swatches; a click picks <see cref="Color"/>.</summary>
@@ -133,8 +132,7 @@ namespace Syncfusion.Windows.Tools.Controls
             new FrameworkPropertyMetadata(Colors.Black, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) =>
                 ((ColorPickerPalette)d).SelectedBrushChanged?.Invoke(d, new SelectedBrushChangedEventArgs
                 {
-                    OldBrush = new SolidColorBrush((Color)e.OldValue),
-                    NewBrush = new SolidColorBrush((Color)e.NewValue)
+                    OldBrush = new SolidColorBrush((Color)e.OldValue)
                 })));
 
         public ColorPickerPalette()
@@ -170,8 +168,9 @@ namespace Syncfusion.Windows.Controls.Input
 
         static SfRangeSlider()
         {
+            // A slider in the template; the value is bound last, so the range is set when it arrives.
             var slider = new FrameworkElementFactory(typeof(Slider));
-            foreach (var property in new[] { ValueProperty, MinimumProperty, MaximumProperty, SmallChangeProperty, LargeChangeProperty, OrientationProperty })
+            foreach (var property in new[] { MinimumProperty, MaximumProperty, SmallChangeProperty, LargeChangeProperty, OrientationProperty, ValueProperty })
                 slider.SetBinding(property, new Binding(property.Name) { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
             TemplateProperty.OverrideMetadata(typeof(SfRangeSlider), new FrameworkPropertyMetadata(new ControlTemplate(typeof(SfRangeSlider)) { VisualTree = slider }));
         }

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
 {
-    public enum CommonFileDialogResult { None, Ok, Cancel }
+    public enum CommonFileDialogResult { Ok = 1, Cancel }
 
     public class CommonOpenFileDialog
     {

@@ -21,7 +21,7 @@ namespace Syncfusion.Pdf
         public PdfInvalidPasswordException() : base("Can't open an encrypted document. The password is invalid.") { }
     }
 
-    public enum PdfPageRotateAngle { RotateAngle0, RotateAngle90, RotateAngle180, RotateAngle270 }
+    public enum PdfPageRotateAngle { RotateAngle270 = 270 }
 
     public static class PdfPageSize
     {
@@ -36,7 +36,7 @@ namespace Syncfusion.Pdf
         internal PdfPageBase(SP.PdfPage page) { Page = page; }
 
         public SizeF Size => new SizeF((float)Page.Width.Point, (float)Page.Height.Point);
-        public PdfPageRotateAngle Rotation { set => Page.Rotate = (int)value * 90; }
+        public PdfPageRotateAngle Rotation { set => Page.Rotate = (int)value; }
         public PdfGraphics Graphics => graphics ??= new PdfGraphics(this);
 
         /// <summary>Writes what was drawn into the page content.</summary>

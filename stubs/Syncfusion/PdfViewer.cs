@@ -20,7 +20,7 @@ namespace Syncfusion.Windows.PdfViewer
 
     public class PageClickedEventArgs : EventArgs { }
 
-    public enum ZoomMode { Default, FitPage, FitWidth }
+    public enum ZoomMode { FitPage = 1, FitWidth }
 
     public class TextData
     {
@@ -153,6 +153,7 @@ namespace Syncfusion.Windows.PdfViewer
             PageRedactor.Regions.Clear();
             Changed();
             panel.Children.Clear();
+            scroll.ScrollToTop();
             for (int i = 0; i < PageCount; i++)
             {
                 var size = document.Pages[i].Size;
@@ -203,7 +204,7 @@ namespace Syncfusion.Windows.PdfViewer
             foreach (var letter in page.Letters)
             {
                 var box = letter.BoundingBox;
-                var bounds = new RectangleF((float)box.Left, (float)(page.Height - box.Top), (float)box.Width, (float)box.Height);
+                var bounds = new RectangleF((float)box.Left, (float)(page.MediaBox.Bounds.Top - box.Top), (float)box.Width, (float)box.Height);
                 result.Append(letter.Value);
                 textData.AddRange(letter.Value.Select(c => new TextData { Bounds = bounds }));
             }

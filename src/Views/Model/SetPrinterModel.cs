@@ -84,7 +84,7 @@ namespace AViewer.Views.Model
             window.btnOK.Click += Button_Click;
 
             // 影响页面图片的设置重绘预览，其余只重绘页码
-            RoutedEventHandler pageChanged = (s, e) => RefreshPreview();
+            RoutedEventHandler pageChanged = (s, e) => _ = RefreshPreview();
             window.portraitType.Checked += pageChanged;
             window.landscapeType.Checked += pageChanged;
             window.cbHoldViewOrientation.Checked += pageChanged;
@@ -128,7 +128,7 @@ namespace AViewer.Views.Model
                 case "btnReloadPageSize":
                     // 自定义纸张尺寸（毫米），PageMediaSize 的单位为 1/96 英寸
                     printSetting.PrintTicket.PageMediaSize = new PageMediaSize(window.paperWidth.Value.GetValueOrDefault() * 96 / 25.4, window.paperHeight.Value.GetValueOrDefault() * 96 / 25.4);
-                    RefreshPreview();
+                    _ = RefreshPreview();
                     break;
                 case "btnBatch":
                     BatchOperate batchOperate = new BatchOperate();
@@ -187,7 +187,7 @@ namespace AViewer.Views.Model
             printSetting.PrintTicket.PageMediaSize = size;
             window.paperWidth.Value = (long)Math.Round(size.Width.GetValueOrDefault() * 25.4 / 96);
             window.paperHeight.Value = (long)Math.Round(size.Height.GetValueOrDefault() * 25.4 / 96);
-            RefreshPreview();
+            _ = RefreshPreview();
         }
         /// <summary>
         /// 页码位置单选
