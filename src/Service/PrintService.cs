@@ -175,7 +175,6 @@ namespace AViewer.Service
         {
             ProgressDialog progressDialog = new ProgressDialog
             {
-                DataContext = progressDialogModel,
                 Owner = ownerWindow
             };
 
@@ -187,6 +186,7 @@ namespace AViewer.Service
                 ShowJobGroupProgress = false,
             };
 
+            progressDialog.DataContext = progressDialogModel;
             progressDialogModel.AddButtonHandler(new RoutedEventHandler(ControlClick));
 
             // 打印机名称

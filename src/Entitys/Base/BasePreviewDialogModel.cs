@@ -435,7 +435,7 @@ namespace AViewer.Entitys.Base
                         isPageRangError = isPageRangError ? isPageRangError : !num1;
                         isPageRangError = isPageRangError ? isPageRangError : !num2;
 
-                        if (num1 && num2 && num1Int > 0 && num1Int <= num2Int && num2Int <= Service.Data.AppData.FileModel.TotalPage)
+                        if (num1 && num2 && num1Int > 0 && num1Int <= num2Int && num2Int <= totalPage)
                         {
                             for (int k = num1Int; k <= num2Int; k++)
                             {
@@ -449,7 +449,7 @@ namespace AViewer.Entitys.Base
                     bool success = Int32.TryParse(page, out int num);
                     isPageRangError = isPageRangError ? isPageRangError : !success;
 
-                    if (success && num > 0 && num <= Service.Data.AppData.FileModel.TotalPage)
+                    if (success && num > 0 && num <= totalPage)
                     {
                         pages.Add(num);
                     }
