@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
@@ -42,6 +43,10 @@ namespace AViewer.Entitys
         public string BusinessAddress { get; private set; }
         public string DCI { get; private set; }
         public string DOI { get; private set; }
+        /// <summary>
+        /// The distribution code of the file this one was read from, sent when it is shared on.
+        /// </summary>
+        private string preDistriCode;
 
         /// <summary>
         /// Reads the header (完成查证); unless onlyHeader, then checks the local user, the licence
@@ -118,6 +123,11 @@ namespace AViewer.Entitys
             {
                 document = ((MemoryStream)DocumentStream).ToArray();
             }
+            X509Certificate2 certificate = CAUtil.GetCertificateFromStore(Sender.UserChainID, AppData.AppCertificateName);
+            if (certificate == null || string.IsNullOrEmpty(Receiver.PublicKey))
+            {
+                return new ResponseData { Code = StateCode.Failed };
+            }
             ResponseData response = await BackgroundAction.GetBusinessInfo(new DistributeInfo
             {
                 Hash0 = Hash0,
@@ -130,7 +140,7 @@ namespace AViewer.Entitys
                 InternalMode = UserLicense.InternalMode,
                 LimitTime = UserLicense.LimitTime.ToString("yyyy-MM-dd"),
                 CommunLimit = UserLicense.CommunicationLimit,
-                PreDistriCode = BusinessAddress
+                PreDistriCode = preDistriCode
             });
             if (response.Code != StateCode.OK)
             {
@@ -159,7 +169,7 @@ namespace AViewer.Entitys
                 DataAlgorithm = DataAlgorithm,
                 Key = CM2.EncryptKey(Key, Receiver.PublicKey)
             }));
-            byte[] sign = CM2.SignData(headerBytes, CAUtil.GetCertificateFromStore(Sender.UserChainID, AppData.AppCertificateName), Algorithm.SHA256);
+            byte[] sign = CM2.SignData(headerBytes, certificate, Algorithm.SHA256);
             using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, Path.ChangeExtension(DocumentName, ".prilavel")))))
             {
                 writer.Write(Encoding.ASCII.GetBytes(Magic + Version01_00));
@@ -198,7 +208,7 @@ namespace AViewer.Entitys
                 RealType = header.RealType;
                 Hash0 = header.Hash0;
                 CreateTimeUTC = header.CreateTimeUTC;
-                BusinessAddress = header.BusinessAddress;
+                BusinessAddress = preDistriCode = header.BusinessAddress;
                 DCI = header.DCI;
                 DOI = header.DOI;
                 Sender = new User { UserChainID = header.SenderChainID, RealName = header.SenderName, MobileNumber = header.SenderMobile };

@@ -196,7 +196,7 @@ namespace AViewer.Tests
         [Fact]
         public async Task RefusedWriteReturnsTheServerCode()
         {
-            User unknown = new User { RealName = "赵六", UserChainID = "unknown-chain-id" };
+            User unknown = new User { RealName = "赵六", UserChainID = "unknown-chain-id", PublicKey = fx.Sender.PublicKey };
             PRILAVELFileModel file = new PRILAVELFileModel { DocumentInfo = new FileInfo(fx.Document), DataAlgorithm = Algorithm.SM4 };
 
             ResponseData reply = await fx.Write(file, fx.Sender, unknown, DateTime.MaxValue, "refused");

@@ -35,7 +35,7 @@ namespace AViewer.Views.Model
             {
                 // Opens the address with the shell's default handler, so NavigateUri must be
                 // absolute.
-                Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri) { UseShellExecute = true });
             }
         }
 

@@ -339,13 +339,13 @@ namespace AViewer.Views.Model
                     ShowPRILAVELFindOut();
                     break;
                 case "Help":
-                    Process.Start(new ProcessStartInfo(URL.Websit + "Help"));
+                    Process.Start(new ProcessStartInfo(URL.Websit + "Help") { UseShellExecute = true });
                     break;
                 case "Settings":
                     ShowSettings();
                     break;
                 case "Feedback":
-                    Process.Start(new ProcessStartInfo(URL.Websit + "Feedback"));
+                    Process.Start(new ProcessStartInfo(URL.Websit + "Feedback") { UseShellExecute = true });
                     break;
                 case "About":
                     ShowAbout();

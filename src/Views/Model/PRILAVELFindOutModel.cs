@@ -192,7 +192,7 @@ namespace AViewer.Views.Model
                     break;
             }
             // Starting a URL through the shell opens it in the default browser.
-            ProcessStartInfo _psi = new ProcessStartInfo(uriToLaunch);
+            ProcessStartInfo _psi = new ProcessStartInfo(uriToLaunch) { UseShellExecute = true };
             Process.Start(_psi);
         }
 
