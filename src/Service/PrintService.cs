@@ -263,6 +263,7 @@ namespace AViewer.Service
         private void PrintPDF()
         {
             PdfDocumentView pdfView = GetPdfDocumentView();
+            FileModel fileModel = printtingFileModel;
             if (pdfView == null)
             {
                 return;
@@ -289,10 +290,9 @@ namespace AViewer.Service
                     pdfView.Print(printerName, ps);
                     // 检查：如果当前文档已经不是最后一次打开的PDF文档时释放该PDF文档的资源
                     // 避免重复释放AppData.FileModel文档的资源。
-                    if (AppData.FileModel != null && !printtingFileModel.Equals(AppData.FileModel))
+                    if (AppData.FileModel != null && !fileModel.Equals(AppData.FileModel))
                     {
-                        printtingFileModel.Dispose();
-                        printtingFileModel = null;
+                        fileModel.Dispose();
                     }
                 }
                 catch

@@ -87,7 +87,8 @@ namespace Syncfusion.Windows.Shared
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
-            Value = long.TryParse(Text, out long value) ? value : null;
+            if (long.TryParse(Text, out long value)) Value = value;
+            else if (Text.Length == 0) Value = 0;
         }
     }
 

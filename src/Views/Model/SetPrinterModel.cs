@@ -187,7 +187,8 @@ namespace AViewer.Views.Model
             printSetting.PrintTicket.PageMediaSize = size;
             window.paperWidth.Value = (long)Math.Round(size.Width.GetValueOrDefault() * 25.4 / 96);
             window.paperHeight.Value = (long)Math.Round(size.Height.GetValueOrDefault() * 25.4 / 96);
-            _ = RefreshPreview();
+            // 打开对话框时由构造函数显示预览
+            if (window.IsLoaded) _ = RefreshPreview();
         }
         /// <summary>
         /// 页码位置单选
@@ -224,7 +225,7 @@ namespace AViewer.Views.Model
             PrintTicket ticket = printSetting.PrintTicket;
             ticket.PageOrientation = window.landscapeType.IsChecked == true ? PageOrientation.Landscape : PageOrientation.Portrait;
             ticket.OutputColor = window.cbGray.IsChecked == true ? OutputColor.Grayscale : OutputColor.Color;
-            ticket.CopyCount = (int)window.txbCount.Value.GetValueOrDefault(1);
+            ticket.CopyCount = Math.Max(1, (int)window.txbCount.Value.GetValueOrDefault(1));
             printSetting.HoldViewOrientation = window.cbHoldViewOrientation.IsChecked == true;
             printSetting.PrintRange = window.rbAll.IsChecked == true ? PrintRange.AllPages : window.rbCurrent.IsChecked == true ? PrintRange.CurrentPage : PrintRange.SomePages;
 
