@@ -75,7 +75,7 @@ namespace Syncfusion.Windows.Shared
         private void ShowValue()
         {
             string text = Value?.ToString() ?? "";
-            if (Text != text) Text = text;
+            if (Text != text && !(Text.Length == 0 && Value == 0)) Text = text;
         }
 
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)

@@ -292,12 +292,14 @@ namespace Syncfusion.Pdf.Parsing
         public delegate void RedactionProgressEventHandler(object sender, RedactionProgressEventArgs arguments);
 
         private SP.PdfDocument doc;
+        private readonly string password;
 
         public PdfLoadedDocument(Stream file) : this(file, null) { }
 
         /// <summary>Reads the whole stream from its start; a missing or wrong password throws <see cref="PdfInvalidPasswordException"/>.</summary>
         public PdfLoadedDocument(Stream file, string password)
         {
+            this.password = password;
             var data = new MemoryStream();
             if (file.CanSeek) file.Position = 0;
             file.CopyTo(data);
@@ -343,7 +345,18 @@ namespace Syncfusion.Pdf.Parsing
             return stream.ToArray();
         }
 
-        internal void Save(string fileName) => File.WriteAllBytes(fileName, ToArray());
+        /// <summary>Saves with the password the document was opened with, if any.</summary>
+        internal void Save(string fileName)
+        {
+            if (string.IsNullOrEmpty(password))
+            {
+                File.WriteAllBytes(fileName, ToArray());
+                return;
+            }
+            var copy = PdfReader.Open(new MemoryStream(ToArray()), PdfDocumentOpenMode.Modify);
+            copy.SecuritySettings.UserPassword = copy.SecuritySettings.OwnerPassword = password;
+            copy.Save(fileName);
+        }
 
         /// <summary>A blank white image of the page (rendering is renderer work).</summary>
         public Bitmap ExportAsImage(int pageIndex)

@@ -86,6 +86,8 @@ namespace Syncfusion.Windows.PdfViewer
         private bool fitPending;
         private UglyToad.PdfPig.PdfDocument text;
         private int current;
+        /// <summary>The vertical offset asked for last, kept in place when the zoom changes.</summary>
+        private double top;
         private System.Windows.Point dragStart;
 
         public PdfViewerControl()
@@ -96,6 +98,7 @@ namespace Syncfusion.Windows.PdfViewer
             scroll.SizeChanged += (s, e) => { if (fitPending) Fit(); };
             scroll.ScrollChanged += (s, e) =>
             {
+                top = e.VerticalOffset;
                 // At the end of the scroll range a page asked for below the top one stays current.
                 int page = PageAt(e.VerticalOffset);
                 SetPage(e.VerticalOffset >= scroll.ScrollableHeight - 0.5 ? Math.Max(page, current) : page);
@@ -181,7 +184,7 @@ namespace Syncfusion.Windows.PdfViewer
 
         public void ScrollTo(double offset)
         {
-            scroll.ScrollToVerticalOffset(offset);
+            scroll.ScrollToVerticalOffset(top = offset);
             SetPage(PageAt(offset));
         }
 
@@ -190,7 +193,7 @@ namespace Syncfusion.Windows.PdfViewer
         public void GoToPageAtIndex(int pageNumber)
         {
             pageNumber = Math.Max(1, Math.Min(PageCount, pageNumber));
-            scroll.ScrollToVerticalOffset(Top(pageNumber - 1));
+            scroll.ScrollToVerticalOffset(top = Top(pageNumber - 1));
             SetPage(pageNumber);
         }
 
@@ -248,7 +251,9 @@ namespace Syncfusion.Windows.PdfViewer
 
         private void Zoomed()
         {
+            double old = scale.ScaleY;
             scale.ScaleX = scale.ScaleY = ZoomPercentage / 75.0;
+            if (top > 0) scroll.ScrollToVerticalOffset(top *= scale.ScaleY / old);
         }
 
         private double Top(int index)

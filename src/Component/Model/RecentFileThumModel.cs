@@ -165,9 +165,9 @@ namespace AViewer.Component.Model
                 recentFileDAL.Delete($"'{this.recentFileModel.FileInfo.FullName.Replace("'", "''")}'");
 
             // The tile is removed before counting, so the count shown in the header excludes it;
-            // an empty panel swaps to the empty-state view.
+            // empty panels swap to the empty-state view.
             this.wellcome.wpFilesPanel.Children.Remove(this.component);
-            if (this.wellcome.wpFilesPanel.Children.Count == 0)
+            if (this.wellcome.wpFilesPanel.Children.Count == 0 && this.wellcome.wpCollectPanel.Children.Count == 0)
             {
                 this.wellcome.gridFiles.Visibility = Visibility.Collapsed;
                 this.wellcome.panelNothing.Visibility = Visibility.Visible;

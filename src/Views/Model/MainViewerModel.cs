@@ -66,6 +66,8 @@ namespace AViewer.Views.Model
             itemCommand = new DelegateCommand<object>(MenuItemClicked);
 
             window.AppLogo.MouseUp += AppLogo_MouseUp;
+            // Zoom and reading position are saved when the viewer closes.
+            window.Closed += (s, e) => viewerModel?.Dispose();
 
             window.btnClose.Click += toolBarButton_Click;
             window.btnMin.Click += toolBarButton_Click;
