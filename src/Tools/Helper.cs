@@ -122,14 +122,7 @@ namespace AViewer.Tools
         {
             using MemoryStream stream = new MemoryStream();
             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            stream.Position = 0;
-            BitmapImage image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = stream;
-            image.EndInit();
-            image.Freeze();
-            return image;
+            return Entitys.BackgroundAction.BytesToBitmapImage(stream.ToArray());
         }
 
         internal static System.Drawing.Bitmap ConvertImageSourceToBitmap(BitmapSource source)
