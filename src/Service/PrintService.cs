@@ -57,10 +57,10 @@ namespace AViewer.Service
             switch (button.Name)
             {
                 // The same button first cancels the job and then, once relabelled, closes the
-                // dialog on the next click.
+                // dialog on the next click; once printing has ended it only closes the dialog.
                 case "btnCancel":
                     // 继续
-                    if (printSetting.PrintCancel)
+                    if (printSetting.PrintCancel || !progressDialogModel.IsBusy)
                     {
                         button.IsCancel = true;
                     }

@@ -58,7 +58,16 @@ namespace AViewer.Service
                     if (fileModel.LoadedDocument == null) continue;
                     // The marks are drawn on a copy, so the document open in the viewer is not changed.
                     document = (PdfLoadedDocument)((PdfLoadedDocument)fileModel.LoadedDocument).Clone();
-                    string outputFilename = Path.Combine(outputFolder, fileModel.FileInfo.Name);
+                    string path = outputFolder;
+                    if (Convert.ToBoolean(AppData.Configs["SaveFileInFolderTree"]))
+                    {
+                        path = path + $"{fileModel.RootPath}" + "\\";
+                    }
+                    if (!Directory.Exists(path))
+                    {
+                        Directory.CreateDirectory(path);
+                    }
+                    string outputFilename = Path.Combine(path, fileModel.FileInfo.Name);
                     using (PdfDocument output = new PdfDocument())
                     {
                         for (int i = 0; i < document.Pages.Count; i++)

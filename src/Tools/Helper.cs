@@ -120,9 +120,11 @@ namespace AViewer.Tools
 
         internal static BitmapSource ConvertBitmapToImageSource(System.Drawing.Bitmap bitmap)
         {
-            using MemoryStream stream = new MemoryStream();
-            bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            return Entitys.BackgroundAction.BytesToBitmapImage(stream.ToArray());
+            using (MemoryStream stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return Entitys.BackgroundAction.BytesToBitmapImage(stream.ToArray());
+            }
         }
 
         internal static System.Drawing.Bitmap ConvertImageSourceToBitmap(BitmapSource source)

@@ -137,7 +137,7 @@ namespace Syncfusion.Pdf.Graphics
         public void ScaleTransform(float scaleX, float scaleY) => G.ScaleTransform(scaleX, scaleY);
         public void RotateTransform(float angle) => G.RotateTransform(angle);
 
-        /// <summary>Sets the fill alpha of the page (it applies to images too) by filling an empty rectangle.</summary>
+        /// <summary>Sets the fill alpha of the page by filling an empty rectangle; images get it in <see cref="ImageAlpha"/>.</summary>
         public void SetTransparency(float alpha)
         {
             this.alpha = alpha;
@@ -149,10 +149,18 @@ namespace Syncfusion.Pdf.Graphics
         public void DrawString(string s, PdfFont font, PdfBrush brush, float x, float y) =>
             G.DrawString(s, font.Font, Brush(brush.Color), x, y, XStringFormats.TopLeft);
         public void DrawString(string s, PdfFont font, PdfBrush brush, PointF point) => DrawString(s, font, brush, point.X, point.Y);
-        public void DrawImage(PdfImage image, float x, float y) => G.DrawImage(image.Image, x, y);
-        public void DrawImage(PdfImage image, float x, float y, float width, float height) => G.DrawImage(image.Image, x, y, width, height);
+        public void DrawImage(PdfImage image, float x, float y) { G.DrawImage(image.Image, x, y); ImageAlpha(); }
+        public void DrawImage(PdfImage image, float x, float y, float width, float height) { G.DrawImage(image.Image, x, y, width, height); ImageAlpha(); }
         public void DrawImage(PdfImage image, PointF point, SizeF size) => DrawImage(image, point.X, point.Y, size.Width, size.Height);
         internal void FillRectangle(RectangleF r) => G.DrawRectangle(Brush(XColors.Black), r.X, r.Y, r.Width, r.Height);
+
+        /// <summary>PDFsharp draws an image as "q ... cm /I0 Do Q" after setting alpha 1: the alpha is set inside that q.</summary>
+        private void ImageAlpha()
+        {
+            var content = G.Internals.ContentStringBuilder;
+            var state = page.Page.Resources.AddExtGState(page.Page.Owner.Internals.ExtGStateTable.GetExtGStateNonStroke(alpha, false));
+            content.Insert(content.ToString().LastIndexOf("q ") + 2, state + " gs ");
+        }
     }
 
     public class PdfBrush
@@ -304,6 +312,8 @@ namespace Syncfusion.Pdf.Parsing
             if (file.CanSeek) file.Position = 0;
             file.CopyTo(data);
             doc = Open(data.ToArray(), password);
+            // PDFsharp writes no transparency (watermark opacity) into a document below PDF 1.4.
+            if (doc.Version < 14) doc.Version = 14;
             Pages = new PdfLoadedPageCollection(doc.Pages.Cast<SP.PdfPage>().Select(p => (PdfPageBase)new PdfLoadedPage(p)).ToList());
         }
 
@@ -336,13 +346,17 @@ namespace Syncfusion.Pdf.Parsing
         /// <summary>The document as it is now (unencrypted), with what was drawn on its pages.</summary>
         internal byte[] ToArray()
         {
-            foreach (var page in Pages) page.Flush();
-            var stream = new MemoryStream();
-            doc.Save(stream, false);
-            // PDFsharp saves a document once only: the pages go on in a fresh copy.
-            doc = Open(stream.ToArray(), null);
-            for (int i = 0; i < Pages.Count; i++) Pages[i].Page = doc.Pages[i];
-            return stream.ToArray();
+            // Clone runs on a worker thread (the viewer's cover) while the viewer may save, search or redact: one at a time.
+            lock (Pages)
+            {
+                foreach (var page in Pages) page.Flush();
+                var stream = new MemoryStream();
+                doc.Save(stream, false);
+                // PDFsharp saves a document once only: the pages go on in a fresh copy.
+                doc = Open(stream.ToArray(), null);
+                for (int i = 0; i < Pages.Count; i++) Pages[i].Page = doc.Pages[i];
+                return stream.ToArray();
+            }
         }
 
         /// <summary>Saves with the password the document was opened with, if any.</summary>
@@ -374,14 +388,17 @@ namespace Syncfusion.Pdf.Parsing
         /// <summary>Fills the regions (page index → boxes in points from the top left) with black.</summary>
         internal void Redact(IDictionary<int, List<RectangleF>> regions)
         {
-            Raise(0);
-            int done = 0;
-            foreach (var pair in regions)
+            lock (Pages)
             {
-                pair.Value.ForEach(Pages[pair.Key].Graphics.FillRectangle);
-                Raise(100f * ++done / regions.Count);
+                Raise(0);
+                int done = 0;
+                foreach (var pair in regions)
+                {
+                    pair.Value.ForEach(Pages[pair.Key].Graphics.FillRectangle);
+                    Raise(100f * ++done / regions.Count);
+                }
+                if (done == 0) Raise(100);
             }
-            if (done == 0) Raise(100);
         }
 
         private void Raise(float progress) => RedactionProgress?.Invoke(this, new RedactionProgressEventArgs { Progress = progress });

@@ -161,13 +161,6 @@ namespace AViewer.Component.Model
                     AddFile(filemodel);
                 }
             }
-            // Shows the list only when something is held; an all-skipped batch leaves the view
-            // unchanged.
-            if (files.Count > 0)
-            {
-                component.scroFiles.Visibility = Visibility.Visible;
-                component.panelNothing.Visibility = Visibility.Collapsed;
-            }
         }
         
         /// <summary>
@@ -224,6 +217,9 @@ namespace AViewer.Component.Model
             // The path is recorded only after the control is added, once the file passed every
             // filter.
             files.Add(fileModel.FileInfo.FullName);
+            // Shown once a file is added, so an all-skipped batch leaves the view unchanged.
+            component.scroFiles.Visibility = Visibility.Visible;
+            component.panelNothing.Visibility = Visibility.Collapsed;
         }
         private void OnCleanFile(FileInfo fileInfo)
         {

@@ -63,6 +63,7 @@ namespace AViewer.Component.Model
 
         private void Component_Loaded(object sender, RoutedEventArgs e)
         {
+            this.component.ApplyTemplate();
             var imgFile = (Image)this.component.Template.FindName("imgFile", this.component);
             imgFile.Source = Tools.Helper.GetFileCover(isBigStyle, this.recentFileModel.Type, this.recentFileModel.Cover);
             var txtFilename = (TextBlock)this.component.Template.FindName("txtFilename", this.component);
@@ -190,11 +191,11 @@ namespace AViewer.Component.Model
         {
             // The file is published through shared AppData before the viewer model is built, so
             // the model reads it from there.
-            AppData.FileModel = recentFileModel;
+            AppData.FileModel = new FileModel(recentFileModel.FileInfo.FullName) { LeaveAt = recentFileModel.LeaveAt, ZoomPercentage = recentFileModel.ZoomPercentage, IsCollected = recentFileModel.IsCollected };
             MainViewer viewWindow = new MainViewer();
             MainViewerModel model = new MainViewerModel(viewWindow);
-            // The welcome window closes only after the file opened; on failure the viewer is never
-            // shown and this window stays.
+            // The welcome window closes only after the file opened; on failure the viewer is
+            // closed unshown and this window stays.
             await model.CheckOpenFile();
             if (model.FileOpened)
             {
@@ -202,6 +203,8 @@ namespace AViewer.Component.Model
                 viewWindow.Show();
                 wellcome.Close();
             }
+            else
+                viewWindow.Close();
         }
     }
 }

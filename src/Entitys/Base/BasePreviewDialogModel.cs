@@ -345,10 +345,15 @@ namespace AViewer.Entitys.Base
             pagination = (window as Window).FindName("pagination") as Component.Pagination;
             pagination.pageTotal.Text = string.Format("/ {0}", totalPage);
             pagination.pageNumber.MaxValue = totalPage;
+            pagination.btnFirst.Click -= new RoutedEventHandler(bottomTools_Click);
             pagination.btnFirst.Click += new RoutedEventHandler(bottomTools_Click);
+            pagination.btnBefor.Click -= new RoutedEventHandler(bottomTools_Click);
             pagination.btnBefor.Click += new RoutedEventHandler(bottomTools_Click);
+            pagination.btnNext.Click -= new RoutedEventHandler(bottomTools_Click);
             pagination.btnNext.Click += new RoutedEventHandler(bottomTools_Click);
+            pagination.btnEnd.Click -= new RoutedEventHandler(bottomTools_Click);
             pagination.btnEnd.Click += new RoutedEventHandler(bottomTools_Click);
+            pagination.pageNumber.LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(IntegerTextBox_LostKeyboardFocus);
             pagination.pageNumber.LostKeyboardFocus += new KeyboardFocusChangedEventHandler(IntegerTextBox_LostKeyboardFocus);
             pagination.pageNumber.SetBinding(Syncfusion.Windows.Shared.IntegerTextBox.ValueProperty, new Binding("CurrentPreviewNumber") { Mode = BindingMode.TwoWay });
             if (pagination.pageNumber.Value <= 1) { canNotGoToBefor(); }

@@ -17,6 +17,11 @@ namespace AViewer.Views.Model
         {
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             window.tbVersion.Text = version.Substring(0, version.LastIndexOf('.'));
+            window.hypHome.NavigateUri = new Uri(URL.Websit);
+            window.hypThank.NavigateUri = new Uri(URL.Websit + "Thanks");
+            window.hypEULA.NavigateUri = new Uri(URL.Websit + "EULA");
+            window.hypPrivacyPolicy.NavigateUri = new Uri(URL.Websit + "PrivacyPolicy");
+            window.hypFeedback.NavigateUri = new Uri(URL.Websit + "Feedback");
             window.hypHome.Click += Button_Click;
             window.hypThank.Click += Button_Click;
             window.hypEULA.Click += Button_Click;

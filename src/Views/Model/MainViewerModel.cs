@@ -242,7 +242,7 @@ namespace AViewer.Views.Model
                             // watermarked output then replaces the current file and goes through
                             // the full open and verification again.
                             string outputFilename = setWaterMarkModel.CurrentFileModel.OutputFilename;
-                            AppData.FileModel.Dispose();
+                            viewerModel?.Dispose();
                             AppData.FileModel = new FileModel(outputFilename);
                             await CheckOpenFile();
                         }
@@ -474,8 +474,8 @@ namespace AViewer.Views.Model
                         // part inside it; before the template is applied that lookup returns null.
                         window.btnPRILAVELLicense.ApplyTemplate();
                         (window.btnPRILAVELLicense.Template.FindName("btnIco", window.btnPRILAVELLicense) as System.Windows.Shapes.Path).Fill = (SolidColorBrush)Application.Current.Resources["AppIco"];
-                        // Saving is switched off for a signed document; EnableAllButton does not
-                        // cover the save button.
+                        // Saving is switched off for a signed document; EnableAllButton turns it
+                        // back on at the next open.
                         window.btnSave.IsEnabled = false;
                     }
                     window.SetBinding(Window.TitleProperty, new Binding("FileInfo.Name")
@@ -525,6 +525,7 @@ namespace AViewer.Views.Model
                     window.btnCoverSetting.IsEnabled = false;
                     break;
                 case PRILAVELVerification.格式错误:
+                case PRILAVELVerification.不支持的DSH版本:
                     Helper.ShowNoticeOK(window, Application.Current.Resources["Text.CannotOpenFile"].ToString(), $"{Application.Current.Resources["Text.UnSupport"]}", "ok");
 
                     break;
@@ -559,6 +560,7 @@ namespace AViewer.Views.Model
         private void EnableAllButton()
         {
             window.btnPrint.IsEnabled = true;
+            window.btnSave.IsEnabled = true;
             window.btnSecureShare.IsEnabled = true;
             window.btnWater.IsEnabled = true;
             window.btnCoverSetting.IsEnabled = true;

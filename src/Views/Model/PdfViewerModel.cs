@@ -369,6 +369,7 @@ namespace AViewer.Views.Model
                 {
                     Helper.ShowNoticeOK(window, Application.Current.Resources["Text.CannotOpenFile"].ToString(), Application.Current.Resources["Text.FileDamaged"].ToString().Replace("%name%", AppData.FileModel.FileInfo.Name), "ok");
                     AppData.FileModel.Dispose();
+                    AppData.FileModel = null;
                     return opened;
                 }
 

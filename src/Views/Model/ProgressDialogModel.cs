@@ -46,6 +46,11 @@ namespace AViewer.Views.Model
             }
         }
 
+        /// <summary>
+        /// False once the job has ended, when a clean finish has relabelled Cancel as OK.
+        /// </summary>
+        internal bool IsBusy { get { return bw.IsBusy; } }
+
         #endregion
 
         #region Constructor

@@ -6,6 +6,7 @@ using AViewer.Tools;
 using CALRONOR.Tools.Cryptography;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Windows;
@@ -69,6 +70,8 @@ namespace AViewer.Views.Model
             };
             window.btnGetCode.Click += BtnGetCode_Click;
             window.btnCancel.Click += BtnCancel_Click;
+            window.hypThank.Click += (s, e) => Process.Start(new ProcessStartInfo(URL.Websit + "Thanks") { UseShellExecute = true });
+            window.hypPrivacyPolicy.Click += (s, e) => Process.Start(new ProcessStartInfo(URL.Websit + "PrivacyPolicy") { UseShellExecute = true });
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace AViewer.Views.Model
             window.cb_SaveFileInFolderTree.IsChecked = true;
             window.cb_ZoomModeOnOpen.SelectedIndex = 0;
             window.cb_ShowNavigate.IsChecked = false;
-            window.cb_JumpToClose.IsChecked = false;
+            window.cb_JumpToClose.IsChecked = true;
             window.cb_Algorithm.SelectedIndex = 0;
             window.cb_ReceiverFolder.IsChecked = true;
             window.cb_AutoAddContact.IsChecked = true;

@@ -99,7 +99,8 @@ namespace AViewer.Views.Model
                 MainViewer mainViewer = new MainViewer();
                 MainViewerModel mainViewerModel = new MainViewerModel(mainViewer);
                 // Only the first selected path is opened; the main viewer is shown and this window
-                // closed only if the open succeeded, so a failed open keeps the start screen.
+                // closed only if the open succeeded, so a failed open keeps the start screen and
+                // closes the unshown viewer.
                 await mainViewerModel.CheckOpenFile(filePaths[0]);
                 if (mainViewerModel.FileOpened)
                 {
@@ -107,6 +108,8 @@ namespace AViewer.Views.Model
                     this.window.Close();
                     mainViewer.DataContext = mainViewerModel;
                 }
+                else
+                    mainViewer.Close();
             }
         }
 
@@ -130,8 +133,11 @@ namespace AViewer.Views.Model
                 Owner = this.window
             };
             SetPrinterModel model = new SetPrinterModel(sp, 1);
-            sp.DataContext = model;
-            sp.ShowDialog();
+            if (model.BindedPrinter)
+            {
+                sp.DataContext = model;
+                sp.ShowDialog();
+            }
         }
 
         protected override bool ShowUserLicense()

@@ -21,7 +21,11 @@ namespace CALRONOR.Tools.Cryptography
             IBufferedCipher cipher = Cipher(algorithm);
             byte[] iv = RandomNumberGenerator.GetBytes(cipher.GetBlockSize());
             cipher.Init(true, new ParametersWithIV(new KeyParameter(key), iv));
-            return [.. iv, .. cipher.DoFinal(data)];
+            byte[] cipherText = cipher.DoFinal(data);
+            byte[] result = new byte[iv.Length + cipherText.Length];
+            Buffer.BlockCopy(iv, 0, result, 0, iv.Length);
+            Buffer.BlockCopy(cipherText, 0, result, iv.Length, cipherText.Length);
+            return result;
         }
 
         /// <summary>Decrypts what <see cref="Encrypt"/> made; a wrong key or bad data throws CryptographicException.</summary>
@@ -43,22 +47,28 @@ namespace CALRONOR.Tools.Cryptography
         /// <summary>Wraps a key with RSA-OAEP-SHA256 for the owner of the public key (base64 DER SubjectPublicKeyInfo).</summary>
         internal static byte[] EncryptKey(byte[] key, string publicKey)
         {
-            using RSA rsa = ImportPublicKey(publicKey);
-            return rsa.Encrypt(key, RSAEncryptionPadding.OaepSHA256);
+            using (RSA rsa = ImportPublicKey(publicKey))
+            {
+                return rsa.Encrypt(key, RSAEncryptionPadding.OaepSHA256);
+            }
         }
 
         /// <summary>Unwraps a key with the private key of the certificate.</summary>
         internal static byte[] DecryptKey(byte[] encryptedKey, X509Certificate2 certificate)
         {
-            using RSA rsa = certificate.GetRSAPrivateKey();
-            return rsa.Decrypt(encryptedKey, RSAEncryptionPadding.OaepSHA256);
+            using (RSA rsa = certificate.GetRSAPrivateKey())
+            {
+                return rsa.Decrypt(encryptedKey, RSAEncryptionPadding.OaepSHA256);
+            }
         }
 
         /// <summary>Signs data (RSA PKCS#1 v1.5) with the certificate's private key; algorithm names the hash.</summary>
         internal static byte[] SignData(byte[] data, X509Certificate2 certificate, Algorithm algorithm)
         {
-            using RSA rsa = certificate.GetRSAPrivateKey();
-            return rsa.SignData(data, new HashAlgorithmName(algorithm.ToString()), RSASignaturePadding.Pkcs1);
+            using (RSA rsa = certificate.GetRSAPrivateKey())
+            {
+                return rsa.SignData(data, new HashAlgorithmName(algorithm.ToString()), RSASignaturePadding.Pkcs1);
+            }
         }
 
         /// <summary>Checks a signature made by <see cref="SignData"/>; false also for a malformed key or signature.</summary>
@@ -66,8 +76,10 @@ namespace CALRONOR.Tools.Cryptography
         {
             try
             {
-                using RSA rsa = ImportPublicKey(publicKey);
-                return rsa.VerifyData(data, sign, new HashAlgorithmName(algorithm.ToString()), RSASignaturePadding.Pkcs1);
+                using (RSA rsa = ImportPublicKey(publicKey))
+                {
+                    return rsa.VerifyData(data, sign, new HashAlgorithmName(algorithm.ToString()), RSASignaturePadding.Pkcs1);
+                }
             }
             catch (Exception e) when (e is CryptographicException || e is FormatException)
             {
