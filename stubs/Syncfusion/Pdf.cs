@@ -388,17 +388,15 @@ namespace Syncfusion.Pdf.Parsing
         /// <summary>Fills the regions (page index → boxes in points from the top left) with black.</summary>
         internal void Redact(IDictionary<int, List<RectangleF>> regions)
         {
-            lock (Pages)
+            Raise(0);
+            int done = 0;
+            foreach (var pair in regions)
             {
-                Raise(0);
-                int done = 0;
-                foreach (var pair in regions)
-                {
-                    pair.Value.ForEach(Pages[pair.Key].Graphics.FillRectangle);
-                    Raise(100f * ++done / regions.Count);
-                }
-                if (done == 0) Raise(100);
+                // Progress is raised outside the lock: its handler waits for the UI thread, which may be saving.
+                lock (Pages) pair.Value.ForEach(Pages[pair.Key].Graphics.FillRectangle);
+                Raise(100f * ++done / regions.Count);
             }
+            if (done == 0) Raise(100);
         }
 
         private void Raise(float progress) => RedactionProgress?.Invoke(this, new RedactionProgressEventArgs { Progress = progress });

@@ -400,6 +400,8 @@ namespace AViewer.Views.Model
                     }
                 }
             }
+            else
+                AppData.FileModel = null;
             return opened;
         }
 

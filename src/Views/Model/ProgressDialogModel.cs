@@ -47,7 +47,7 @@ namespace AViewer.Views.Model
         }
 
         /// <summary>
-        /// False once the job has ended, when a clean finish has relabelled Cancel as OK.
+        /// False once the job has ended.
         /// </summary>
         internal bool IsBusy { get { return bw.IsBusy; } }
 
