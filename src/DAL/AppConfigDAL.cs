@@ -36,7 +36,7 @@ namespace AViewer.DAL
 
         internal object Get(string configKey)
         {
-            string sql = @"SELECT * FROM Configs Where ConKey = @ConKey;";
+            string sql = @"SELECT ConValue FROM Configs Where ConKey = @ConKey;";
             SqliteParameter[] parameters = { new SqliteParameter("@ConKey", DbType.String) { Value = configKey } };
             return SQLiteHelper.ExecuteScalar(sql, parameters);
         }

@@ -18,7 +18,7 @@ namespace AViewer.DAL
         internal bool CheckDatabase()
         {
             bool result = false;
-            string sql = @"SELECT ConValue FROM Configs;";
+            string sql = @"SELECT ConValue FROM Configs WHERE ConKey = @ConKey;";
             SqliteParameter[] commandParams = { new SqliteParameter("ConKey", "DBVersion") };
             var version = SQLiteHelper.ExecuteScalar(sql, commandParams);
             if (version == null)
@@ -110,7 +110,7 @@ namespace AViewer.DAL
                                 Sort       INTEGER        DEFAULT (1)
                             );");
 
-            SQLiteHelper.ExecuteNonQueryAsync(sql.ToString());
+            SQLiteHelper.ExecuteNonQuery(sql.ToString());
         }
 
         /// <summary>

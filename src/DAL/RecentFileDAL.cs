@@ -49,7 +49,6 @@ namespace AViewer.DAL
         /// <returns></returns>
         internal int Count(string filename)
         {
-            filename = filename.ToLower();
             string sql = @"SELECT COUNT(*) FROM RecentFiles WHERE FullName = @FullName;";
             SqliteParameter[] commandParams =
             {

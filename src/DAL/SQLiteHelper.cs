@@ -161,7 +161,7 @@ namespace AViewer.DAL
 
         /// <summary>
         /// The caller owns the returned reader and must close it; closing the reader also closes
-        /// the connection. On failure the method returns null instead of throwing.
+        /// the connection.
         /// </summary>
         internal static SqliteDataReader ExecuteReader(string sqlCommand, params SqliteParameter[] parameters)
         {
@@ -178,15 +178,15 @@ namespace AViewer.DAL
 
                 return command.ExecuteReader(CommandBehavior.CloseConnection);
             }
-            catch
+            catch (Exception ex)
             {
                 command?.Dispose();
                 if (connection != null)
                 {
                     connection.Close();
                 }
+                throw new Exception(ex.Message);
             }
-            return null;
         }
     }
 }

@@ -69,8 +69,7 @@ namespace AViewer.DAL
         }
 
         /// <summary>
-        /// Returns the passed object unchanged when no row matches. The reader is not closed here,
-        /// so its connection stays open until it is collected.
+        /// Returns the passed object unchanged when no row matches.
         /// </summary>
         internal User ReloadContact(User contact)
         {
@@ -85,6 +84,7 @@ namespace AViewer.DAL
             {
                 contact = SetUser(query);
             }
+            query.Close();
             return contact;
         }
 
@@ -104,6 +104,7 @@ namespace AViewer.DAL
             {
                 user = SetUser(query);
             }
+            query.Close();
             return user;
         }
 
@@ -119,6 +120,7 @@ namespace AViewer.DAL
             {
                 user = SetUser(query);
             }
+            query.Close();
             if (user == null)
             {
                 user = new User { IsContact = false };
@@ -191,6 +193,7 @@ namespace AViewer.DAL
             {
                 user = SetUser(query);
             }
+            query.Close();
 
             return user;
         }

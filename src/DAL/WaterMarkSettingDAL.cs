@@ -69,8 +69,7 @@ namespace AViewer.DAL
         /// <summary>
         /// Seeds the default template: a text watermark using the localized name and text, shown at
         /// the centre position, with BeUsed = 1 and Sort = 0. The values are inserted directly into
-        /// the SQL text, so a quote in a resource string would break the statement. The write runs
-        /// fire-and-forget.
+        /// the SQL text, so a quote in a resource string would break the statement.
         /// </summary>
         internal void InsertDefault()
         {
@@ -80,7 +79,7 @@ namespace AViewer.DAL
             sb.Append(string.Format("'{{\"WaterMarkType\":0,\"TextContent\":\"{0}\",\"FontName\":\"微软雅黑\",\"FontSize\":\"20\",\"TextColor\":\"#FFE60012\",\"ImageFileName\":\"\",\"ImageScale\":100,\"Angle\":-30.0,\"Opacity\":50,\"PositionType\":0,\"Position\":{{\"P11\":false,\"P12\":false,\"P13\":false,\"P21\":false,\"P22\":true,\"P23\":false,\"P31\":false,\"P32\":false,\"P33\":false}}}}',",
                 (string)Application.Current.Resources["Text.DefaultTextContent"]));
             sb.Append("1, 0);");
-            SQLiteHelper.ExecuteNonQueryAsync(sb.ToString());
+            SQLiteHelper.ExecuteNonQuery(sb.ToString());
         }
 
         /// <summary>

@@ -287,6 +287,7 @@ namespace AViewer.Service
 
                 try
                 {
+                    printtingFileModel = fileModel;
                     pdfView.Print(printerName, ps);
                     // 检查：如果当前文档已经不是最后一次打开的PDF文档时释放该PDF文档的资源
                     // 避免重复释放AppData.FileModel文档的资源。
@@ -550,11 +551,11 @@ namespace AViewer.Service
 
             printerSettings.PrintRange = printSetting.PrintRange;
             // The chosen pages are already copied into the new document, so the printer range is
-            // narrowed to page 1.
+            // all of its pages.
             if (printerSettings.PrintRange == PrintRange.SomePages)
             {
                 printerSettings.FromPage = 1;
-                printerSettings.ToPage = 1;
+                printerSettings.ToPage = printSetting.PageRange.Length;
             }
 
             return printerSettings;

@@ -33,6 +33,7 @@ namespace AViewer.Tests
             Assert.Equal("中文", configs["AppLanguage"].ToString());
             Assert.Equal("2", configs["HistoryLimit"].ToString());
             Assert.Equal("true", configs["AutoAddContact"].ToString());
+            Assert.Equal("中文", new AppConfigDAL().Get("AppLanguage"));
             Assert.DoesNotContain(configs.Items, c => c.Key == "DBVersion");
         }
 
@@ -81,7 +82,7 @@ namespace AViewer.Tests
         public void RecentFilesAreRecordedHiddenStarredAndRemoved()
         {
             RecentFileDAL dal = new RecentFileDAL();
-            string name = Path.Combine(AppData.AppPath, "recent.pdf");
+            string name = Path.Combine(AppData.AppPath, "Recent.pdf");
             FileModel file = new FileModel(name) { LeaveAt = 12.5, ZoomPercentage = 80, LastOpenTime = DateTime.Now };
             dal.Save(file);
             Assert.Equal(1, dal.Count(name));
