@@ -151,10 +151,10 @@ namespace AViewer
         }
 
         /// <summary>
-        /// Holds the last event args that were logged, so the same event raised again is not
+        /// Holds the last exception that was logged, so the same exception raised again is not
         /// written to the log twice.
         /// </summary>
-        private DispatcherUnhandledExceptionEventArgs ex;
+        private Exception ex;
         /// <summary>
         /// 未处理异常
         /// </summary>
@@ -174,9 +174,9 @@ namespace AViewer
             // Marking the exception handled keeps the application running instead of letting WPF
             // terminate it.
             e.Handled = true;  // 设置为true表示已经处理了这个异常
-            if (e != ex)
+            if (e.Exception != ex)
             {
-                ex = e;
+                ex = e.Exception;
                 // 记录Catch日志
                 Logger.WriteLog("产生未处理异常", e.Exception.Message, e.Exception.StackTrace);
             }

@@ -55,11 +55,11 @@ namespace AViewer.Views.Model
             // .prilavel files may only be added when printing; the watermark dialog leaves CanAddPRILAVEL
             // false.
             fileMangerModel = new FileMangerModel(window.comSelectFile) { CanAddPRILAVEL = isPrint,CallerType=this.CallerType };
+            fileMangerModel.FileModels.CollectionChanged += CollectionChanged;
             fileMangerModel.AddFiles(fileModels);
             // Replaces the caller's list with the manager's own copy after AddFiles, so the
             // fallback in FileModels reflects what was actually accepted.
             initFileModels = fileMangerModel.FileModels.ToList();
-            fileMangerModel.FileModels.CollectionChanged += CollectionChanged;
             window.btnOK.Click += Button_Click;
         }
 

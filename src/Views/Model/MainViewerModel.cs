@@ -449,13 +449,14 @@ namespace AViewer.Views.Model
             // viewer for the document type it wraps.
             SetViewerModel();
 
-            // This branch handles file types SetViewerModel has no viewer for. viewerModel is not
-            // reset here, so it can still refer to the viewer of a previous file.
+            // This branch handles file types SetViewerModel has no viewer for; the file model is
+            // released so the next open starts again from its given path.
             if (viewerModel == null)
             {
 
                 Helper.ShowNoticeOK(window, Application.Current.Resources["Text.CannotOpenFile"].ToString(), $"{Application.Current.Resources["Text.UnSupport"]}", "ok");
-
+                AppData.FileModel.Dispose();
+                AppData.FileModel = null;
             }
             else
             {
@@ -581,6 +582,7 @@ namespace AViewer.Views.Model
         private void SetViewerModel()
         {
             FileType fileType = AppData.FileModel.RealType;
+            viewerModel = null;
             switch (fileType)
             {
                 case FileType.PDF:

@@ -267,9 +267,8 @@ namespace AViewer.Views.Model
                 AppData.FileModel.CurrentPageNumber = pdfViewerControl.CurrentPageIndex;
             }
 
-            if (OperateData != null)
+            if (OperateData != null && AppData.FileModel != null)
             {
-                // FileModel is dereferenced here without the null check used above.
                 OperateData.CanBackward = !(AppData.FileModel.CurrentPageNumber == 1);
                 OperateData.CanForward = AppData.FileModel.CurrentPageNumber < AppData.FileModel.TotalPage;
             }
@@ -417,9 +416,11 @@ namespace AViewer.Views.Model
                     // showing from a worker thread. PRILAVEL files get no cover image.
                     var doc = (PdfLoadedDocument)pdfViewerControl.LoadedDocument.Clone();
                     bmp = doc.ExportAsImage(0);
+                    doc.Close();
                 }
 
                 BackgroundAction.RecordFileOpened(bmp);
+                bmp?.Dispose();
 
             });
 
@@ -461,17 +462,24 @@ namespace AViewer.Views.Model
         }
         internal override async void ApplyCover()
         {
-            await Task.Run(() =>
+            bool applied = await Task.Run(() =>
             {
                 try
                 {
-                    // Exceptions from applying the redaction are swallowed, so the flag is cleared
-                    // and the finish event is raised even on failure.
+                    // A failure keeps the unapplied flag and is shown to the user; the finish
+                    // event is raised either way so the progress is hidden.
                     pdfViewerControl.PageRedactor.ApplyRedaction();
+                    return true;
                 }
-                catch { }
+                catch
+                {
+                    return false;
+                }
             });
-            OperateData.ExistUnApplyCover = false;
+            if (applied)
+                OperateData.ExistUnApplyCover = false;
+            else
+                Helper.ShowNoticeOK(window, Application.Current.Resources["Text.Error"].ToString(), Application.Current.Resources["Text.Error.Failed"].ToString(), "ok");
             OnApplyCoverFinished();
         }
         internal override void ClearCover()

@@ -268,8 +268,13 @@ namespace AViewer.Views.Model
             // hidden entries are held in the list but not shown.
             this.window.expanderRecentFiles.Header = $"{Application.Current.Resources["Text.Recently"]} ({this.window.wpFilesPanel.Children.Count})";
             //设置全清功能按钮
-            (this.window.expanderRecentFiles.Template.FindName("btnClean", this.window.expanderRecentFiles) as System.Windows.Controls.Button).Click += CleanRecentFiles_Click;
-            (this.window.expanderCollectFiles.Template.FindName("btnClean", this.window.expanderCollectFiles) as System.Windows.Controls.Button).Click += CleanCollectFiles_Click;
+            // Unsubscribing first keeps a single handler per button when the list is reloaded.
+            System.Windows.Controls.Button btnCleanRecent = this.window.expanderRecentFiles.Template.FindName("btnClean", this.window.expanderRecentFiles) as System.Windows.Controls.Button;
+            System.Windows.Controls.Button btnCleanCollect = this.window.expanderCollectFiles.Template.FindName("btnClean", this.window.expanderCollectFiles) as System.Windows.Controls.Button;
+            btnCleanRecent.Click -= CleanRecentFiles_Click;
+            btnCleanRecent.Click += CleanRecentFiles_Click;
+            btnCleanCollect.Click -= CleanCollectFiles_Click;
+            btnCleanCollect.Click += CleanCollectFiles_Click;
             #endregion
         }
         /// <summary>
