@@ -49,8 +49,10 @@ namespace AViewer.Entitys
                     using (MemoryStream ms = new MemoryStream())
                     {
                         // The cover is scaled to fit inside 48x68 and is then stored as JPEG.
-                        Bitmap thumbnail = ResizeImage(fileCover, new System.Drawing.Size(48, 68)) as Bitmap;
-                        thumbnail.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        using (Bitmap thumbnail = ResizeImage(fileCover, new System.Drawing.Size(48, 68)) as Bitmap)
+                        {
+                            thumbnail.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        }
                         bytes = ms.ToArray();
                     }
                 }

@@ -28,8 +28,9 @@ namespace AViewer.Entitys
             get { return wizardPages; }
             set { 
                 wizardPages = value;
-                // The current index is not reset here, so assigning Pages again after navigating
-                // can show page 0 while button state and later Back/Next use the old index.
+                // Starts again at page 0, so the button state and later Back/Next match the page
+                // shown.
+                currentPageIndex = 0;
                 wizardPages[0].Visibility = Visibility.Visible;
                 SetButtonState();
                 for (int i = 1; i < wizardPages.Count; i++)

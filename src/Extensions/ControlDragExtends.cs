@@ -116,8 +116,7 @@ namespace AViewer.Extensions
         }
 
         /// <summary>
-        /// Only a change to true attaches the handlers. Setting the property back to false does not
-        /// detach them, and setting it to true twice attaches every handler twice.
+        /// A change to true attaches the handlers and a change back to false detaches them.
         /// </summary>
         private static void OnEnableDragMove(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -128,6 +127,12 @@ namespace AViewer.Extensions
                     element.PreviewMouseDown += Element_PreviewMouseDown;
                     element.PreviewMouseMove += Element_PreviewMouseMove;
                     element.PreviewMouseUp += Element_PreviewMouseUp;
+                }
+                else
+                {
+                    element.PreviewMouseDown -= Element_PreviewMouseDown;
+                    element.PreviewMouseMove -= Element_PreviewMouseMove;
+                    element.PreviewMouseUp -= Element_PreviewMouseUp;
                 }
             }
         }

@@ -217,8 +217,8 @@ namespace AViewer.Extensions
 
         public static string GetText(UIElement element)
         {
-            // Calling ToString throws if the value was explicitly set to null.
-            return element.GetValue(TextProperty).ToString();
+            // A value set to null is returned as null.
+            return (string)element.GetValue(TextProperty);
         }
 
         /// <summary>

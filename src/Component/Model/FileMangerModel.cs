@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -27,6 +28,11 @@ namespace AViewer.Component.Model
         private List<String> files = new List<String>();
         internal ObservableCollection<FileModel> FileModels { get; set; }
         private String rootFoler = string.Empty;
+        /// <summary>
+        /// As the plain GetFiles and GetDirectories (hidden and system entries kept), but a folder
+        /// the user may not read is skipped instead of throwing.
+        /// </summary>
+        private static readonly EnumerationOptions folderOptions = new EnumerationOptions { IgnoreInaccessible = true, AttributesToSkip = 0 };
         /// <summary>
         /// When false, every PRILAVEL file is skipped and the notice flag is set.
         /// </summary>
@@ -52,7 +58,7 @@ namespace AViewer.Component.Model
             component.btnClean.Click += ButtonClick;
             component.btnFiles.Click += ButtonClick;
         }
-        private void ButtonClick(
+        private async void ButtonClick(
             object sender,
             RoutedEventArgs e)
         {
@@ -64,7 +70,7 @@ namespace AViewer.Component.Model
                     // Multi-select file dialog; nothing is added when it is cancelled.
                     if (Tools.Helper.ShowOpenFileDialog(true, out string[] openFilenames,""))
                     {
-                        AddFiles(openFilenames);
+                        await AddFiles(openFilenames);
                     }
                     break;
                 case "btnAddFolder":
@@ -74,9 +80,12 @@ namespace AViewer.Component.Model
                     if (proDialog.ShowDialog() == CommonFileDialogResult.Ok)
                     {
                         // rootFoler is kept after the folder import, so files added later by the
-                        // file dialog also get a RootPath relative to this folder.
+                        // file dialog from inside this folder also get a RootPath relative to it.
                         rootFoler = proDialog.FileName;
-                        AddFilesFromFolder(rootFoler);
+                        // Reset once per import, and read only after every file of the folder tree
+                        // was added or filtered.
+                        ShowPRILAVELFilterNotice = false;
+                        await AddFilesFromFolder(rootFoler);
                         // The notice fades in over 0.25 s, then after a 2 s delay fades out over 1
                         // s.
                         if (ShowPRILAVELFilterNotice)
@@ -123,30 +132,32 @@ namespace AViewer.Component.Model
             }
         }
         /// <summary>
-        /// Recurses into every subfolder; an unreadable folder throws out of this call.
+        /// Recurses into every subfolder; a folder the user may not read is skipped.
         /// </summary>
-        private void AddFilesFromFolder(String folderName)
+        private async Task AddFilesFromFolder(String folderName)
         {
-            AddFiles(Directory.GetFiles(folderName));
-            foreach (String childFolder in Directory.GetDirectories(folderName))
+            await AddFiles(Directory.GetFiles(folderName, "*", folderOptions));
+            foreach (String childFolder in Directory.GetDirectories(folderName, "*", folderOptions))
             {
-                AddFilesFromFolder(childFolder);
+                await AddFilesFromFolder(childFolder);
             }
         }
-        private void AddFiles(String[] filenames)
+        private Task AddFiles(String[] filenames)
         {
             List<FileModel> fileModels = new List<FileModel>();
             foreach (String filename in filenames)
             {
                 fileModels.Add(new FileModel(filename));
             }
-            AddFiles(fileModels);
+            return AddFiles(fileModels);
         }
 
-        internal void AddFiles(List<FileModel> fileModels)
+        /// <summary>
+        /// Completes once every file of the batch was added or filtered.
+        /// </summary>
+        internal Task AddFiles(List<FileModel> fileModels)
         {
-            // Reset per batch so the notice reflects only files filtered in this batch.
-            ShowPRILAVELFilterNotice = false;
+            List<Task> adding = new List<Task>();
             foreach (FileModel filemodel in fileModels)
             {
                 // Blocked PRILAVEL files are counted for the notice before the duplicate check, so
@@ -158,16 +169,17 @@ namespace AViewer.Component.Model
                 }
                 if (!files.Contains(filemodel.FileInfo.FullName))
                 {
-                    AddFile(filemodel);
+                    adding.Add(AddFile(filemodel));
                 }
             }
+            return Task.WhenAll(adding);
         }
         
         /// <summary>
-        /// async void: a PRILAVEL read returns to the caller at its await, so AddFiles can finish, and
-        /// ShowPRILAVELFilterNotice be read, before this file is added or filtered.
+        /// A PRILAVEL read returns to the caller at its await, so the batch goes on before this file
+        /// is added or filtered; the returned task tells when it is.
         /// </summary>
-        private async void AddFile(FileModel fileModel)
+        private async Task AddFile(FileModel fileModel)
         {
             // Files without an extension or with an unsupported one are dropped silently and raise
             // no notice.
@@ -178,8 +190,9 @@ namespace AViewer.Component.Model
                 PRILAVELFileModel prilavelFile = new PRILAVELFileModel { DocumentInfo = fileModel.FileInfo };
 
                 await prilavelFile.Read(true);
-                // A PRILAVEL file addressed to another user is never listed.
-                if (AppData.AppUser.UserChainID != prilavelFile.Receiver.UserChainID)
+                // A PRILAVEL file whose header cannot be read, or addressed to another user, is
+                // never listed.
+                if (prilavelFile.Verification != PRILAVELVerification.完成查证 || AppData.AppUser.UserChainID != prilavelFile.Receiver.UserChainID)
                 {
 
                     ShowPRILAVELFilterNotice = true;
@@ -207,8 +220,9 @@ namespace AViewer.Component.Model
             }
             fileModel.CleanFileCommand = CleanFileCommand;
             // Path relative to the chosen root, e.g. root C:\Docs and file in C:\Docs\A\B gives
-            // \A\B; empty when no folder was picked.
-            fileModel.RootPath = rootFoler.Length > 0 ? fileModel.FileInfo.DirectoryName!.Remove(0, rootFoler.Length) : "";
+            // \A\B; empty when no folder was picked or the file lies outside it.
+            String directory = fileModel.FileInfo.DirectoryName!;
+            fileModel.RootPath = rootFoler.Length > 0 && (directory + "\\").StartsWith(rootFoler.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase) ? directory.Remove(0, rootFoler.Length) : "";
             FileModels.Add(fileModel);
             Style itemStyle = component.btnFiles.IsChecked.Value ? (Style)(App.Current.Resources["Template.FileThum"]) : (Style)(App.Current.Resources["Template.FileDetail"]);
             UserControl fileItem = new UserControl { Style = (Style)itemStyle, DataContext = fileModel, ToolTip = fileModel.FileInfo.FullName };

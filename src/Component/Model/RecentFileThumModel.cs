@@ -68,8 +68,8 @@ namespace AViewer.Component.Model
             imgFile.Source = Tools.Helper.GetFileCover(isBigStyle, this.recentFileModel.Type, this.recentFileModel.Cover);
             var txtFilename = (TextBlock)this.component.Template.FindName("txtFilename", this.component);
             // Strips the last extension, so "report.v2.pdf" shows as "report.v2"; a name without a
-            // dot makes LastIndexOf return -1 and Remove throw.
-            txtFilename.Text = this.recentFileModel.FileInfo.Name.Remove(this.recentFileModel.FileInfo.Name.LastIndexOf("."));
+            // dot shows whole.
+            txtFilename.Text = System.IO.Path.GetFileNameWithoutExtension(this.recentFileModel.FileInfo.Name);
             ((TextBlock)this.component.Template.FindName("txtFileext", this.component)).Text = this.recentFileModel.Type.ToString();
             var imgCollect = (Image)this.component.Template.FindName("imgCollect", this.component);
             imgCollect.Source = this.recentFileModel.IsCollected ? (ImageSource)System.Windows.Application.Current.Resources["Image.Collecting11"] : (ImageSource)System.Windows.Application.Current.Resources["Image.Collect11"];

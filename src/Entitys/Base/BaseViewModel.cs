@@ -111,9 +111,10 @@ namespace AViewer.Entitys.Base
                 window.leftButtonPanel.Children.Clear();
                 window.bottomPanel.Child = null;
             }
-            // Zoom and reading position are saved to recent files even from the finalizer path,
-            // before FileModel is cleared.
-            if (AppData.FileModel != null && AppData.FileModel.FileInfo != null)
+            // Zoom and reading position are saved to recent files on explicit Dispose (the viewer
+            // disposes its model when it closes), before FileModel is cleared. The finalizer leaves
+            // the shared FileModel alone: by then it may be another view model's document.
+            if (disposing && AppData.FileModel != null && AppData.FileModel.FileInfo != null)
             {
                 RecentFileDAL dAL = new RecentFileDAL();
 
@@ -123,10 +124,13 @@ namespace AViewer.Entitys.Base
                 AppData.FileModel.LeaveAt = OperateData.LeaveAt / OperateData.ZoomPercentage * 100;
                 dAL.Save(AppData.FileModel);
             }
-            // FileModel is shared through AppData, so disposing any view model clears the document
-            // for the whole app.
-            AppData.FileModel?.Dispose();
-            AppData.FileModel = null;
+            // FileModel is shared through AppData, so explicitly disposing any view model clears the
+            // document for the whole app.
+            if (disposing)
+            {
+                AppData.FileModel?.Dispose();
+                AppData.FileModel = null;
+            }
             OperateData = null;
             disposed = true;
         }
