@@ -81,12 +81,10 @@ namespace AViewer.Views.Model
             }
             else
             {
-                // Accepts 11 digits starting 13x, 15x except 154, or 18x. The incoming pass value
-                // is combined in, so an invalid name also marks the mobile number as an error and
-                // replaces it with the prompt.
-                pass = pass && Helper.RegularVerify(user.MobileNumber, @"^1((3[0-9])|(5[0-3,5-9])|(8[0-9]))\d{8}$");
-                if (!pass)
+                // Accepts 11 digits starting 13x, 15x except 154, or 18x.
+                if (!Helper.RegularVerify(user.MobileNumber, @"^1((3[0-9])|(5[0-35-9])|(8[0-9]))\d{8}$"))
                 {
+                    pass = false;
                     user.MobileNumber = Application.Current.Resources["Text.NeedMobileNumber"].ToString();
                     txtMobileNumber.SetValue(Property.IsErrorProperty, true);
                 }

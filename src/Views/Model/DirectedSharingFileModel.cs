@@ -261,7 +261,7 @@ namespace AViewer.Views.Model
                     DocumentInfo = file.FileInfo,
                     DataAlgorithm = dataAlgorithms[Convert.ToInt32(AppData.Configs["Algorithm"])]
                 };
-                // A .prilavel file that cannot be read for resending is skipped without error.
+                // A .prilavel file that cannot be read for resending stops the writing as a failure.
                 if ((file.Type != FileType.PRILAVEL) || (await prilaVelFile.ReadForReSend()))
                 {
                     if (file.Type == FileType.PRILAVEL)
@@ -354,6 +354,11 @@ namespace AViewer.Views.Model
                     {
                         break;
                     }
+                }
+                else
+                {
+                    returnValue.Code = StateCode.Failed;
+                    break;
                 }
             }
             if (returnValue.Code == StateCode.OK)

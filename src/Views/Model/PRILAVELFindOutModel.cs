@@ -215,7 +215,9 @@ namespace AViewer.Views.Model
                 PdfGraphics graphics = page.Graphics;
                 var graphicStateSaved = page.Graphics.Save();
 
-                PdfBitmap jsTotalImg = new PdfBitmap(AViewer.Properties.Resources.certificate);
+                System.Drawing.Bitmap bitmap = AViewer.Properties.Resources.certificate;
+                PdfBitmap jsTotalImg = new PdfBitmap(bitmap);
+                bitmap.Dispose();
 
                 string curContent = Application.Current.Resources["Text.PRILAVEL.TargetSharingInfo"].ToString();
                 PdfFont largeFont = PDFService.GetPdfFont(window, "微软雅黑", 20, out bool effectsApplied);
@@ -231,8 +233,10 @@ namespace AViewer.Views.Model
                 graphicStateSaved = page.Graphics.Save();
                 float translateY = 40;
                 float yTranslate2 = 20;
-                jsTotalImg = new PdfBitmap(Helper.GetQRCode(URL.PRILAVELBusiness + prilavelFile.BusinessAddress, 60, 0,
-                    Color.White, Color.Black));
+                bitmap = Helper.GetQRCode(URL.PRILAVELBusiness + prilavelFile.BusinessAddress, 60, 0,
+                    Color.White, Color.Black);
+                jsTotalImg = new PdfBitmap(bitmap);
+                bitmap.Dispose();
                 graphics.TranslateTransform(0F, translateY);
                 graphics.DrawImage(jsTotalImg, 0F, 0F, 80F, 80F);
   

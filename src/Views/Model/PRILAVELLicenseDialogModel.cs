@@ -50,8 +50,10 @@ namespace AViewer.Views.Model
             window.txtLimit.Text = AppData.FileModel.PRILAVELFile.UserLicense.LimitTime == DateTime.MaxValue ? Application.Current.Resources["Text.UnLimited"].ToString():  AppData.FileModel.PRILAVELFile.UserLicense.LimitTime.ToString("D");
             System.Drawing.Bitmap bitmapSender = Tools.Helper.GetQRCode(URL.UserAddress + AppData.FileModel.PRILAVELFile.Sender.UserChainID, 50, 0, System.Drawing.Color.White, System.Drawing.Color.FromArgb(255, 230, 0, 18));
             window.imgSender.Source =(ImageSource)Tools.Helper.ConvertBitmapToImageSource(bitmapSender);
+            bitmapSender.Dispose();
             System.Drawing.Bitmap bitmapLicense = Tools.Helper.GetQRCode(URL.PRILAVELLicense + AppData.FileModel.PRILAVELFile.BusinessAddress, 50, 0,System.Drawing.Color.White, System.Drawing.Color.Black);
             window.imgLicense.Source = (ImageSource)Tools.Helper.ConvertBitmapToImageSource(bitmapLicense);
+            bitmapLicense.Dispose();
             window.btnDownload.Click += Button_Click;
         }
 
@@ -82,7 +84,9 @@ namespace AViewer.Views.Model
                 PdfGraphics graphics = page.Graphics;
                 PdfGraphicsState state;
                 state = page.Graphics.Save();
-                var p = new PdfBitmap(Resources.certificate);
+                System.Drawing.Bitmap bitmap = Resources.certificate;
+                var p = new PdfBitmap(bitmap);
+                bitmap.Dispose();
                 // The background is rotated 90 degrees, so it is drawn at y = -532 to land back on
                 // the page; the 0.97 x scale is applied before the rotation.
                 graphics.ScaleTransform(0.97f, 1f);
@@ -108,10 +112,11 @@ namespace AViewer.Views.Model
                 content = Application.Current.Resources["Text.License.Code"].ToString();
                 currentSize = pdfFont.MeasureString(content);
                 graphics.TranslateTransform(xTranslate, yTranslate);
-                graphics.DrawString(content, pdfFont, PdfBrushes.Black, currentSize.Width / -2, 0);
+                // The label ends just left of x = 255 and the code starts just right of it.
+                graphics.DrawString(content, pdfFont, PdfBrushes.Black, -currentSize.Width - 6, 0);
                 content = AppData.FileModel.PRILAVELFile.BusinessAddress;
                 currentSize = pdfFont.MeasureString(content);
-                graphics.DrawString(content, pdfFont, PdfBrushes.Black, currentSize.Width / -2 + 20, 0);
+                graphics.DrawString(content, pdfFont, PdfBrushes.Black, 6, 0);
 
                 size = 16;
                 pdfFont = Service.PDFService.GetPdfFont(window, "宋体", size, out bool isBold3);
@@ -284,9 +289,13 @@ namespace AViewer.Views.Model
                 state = page.Graphics.Save();
                 // The PDF reuses the QR images already shown in the dialog, so they must have been
                 // generated before export.
-                p = new PdfBitmap(Helper.ConvertImageSourceToBitmap((BitmapSource)window.imgSender.Source));
+                bitmap = Helper.ConvertImageSourceToBitmap((BitmapSource)window.imgSender.Source);
+                p = new PdfBitmap(bitmap);
+                bitmap.Dispose();
                 graphics.DrawImage(p, 300, 610, 60, 60);
-                p = new PdfBitmap(Helper.ConvertImageSourceToBitmap((BitmapSource)window.imgLicense.Source));
+                bitmap = Helper.ConvertImageSourceToBitmap((BitmapSource)window.imgLicense.Source);
+                p = new PdfBitmap(bitmap);
+                bitmap.Dispose();
                 graphics.DrawImage(p, 380, 610, 60, 60);              
                 graphics.Restore(state);
 

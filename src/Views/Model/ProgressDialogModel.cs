@@ -98,11 +98,17 @@ namespace AViewer.Views.Model
         private void Bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Only a clean finish switches the message to finished and relabels Cancel as OK;
-            // errors and cancellation keep the last message.
+            // cancellation keeps the last message, and an error is logged and shown.
             if (e.Error == null && !e.Cancelled)
             {
                 window.JobMessage.SetValue(TextBlock.TextProperty, Application.Current.Resources["Text.Finish"].ToString());
                 window.btnCancel.SetValue(Property.TextProperty, Application.Current.Resources["Text.OK"].ToString());
+            }
+            else if (e.Error != null)
+            {
+                CALRONOR.Tools.Logger.WriteLog("后台任务异常", e.Error.Message, e.Error.StackTrace);
+                window.JobMessage.SetValue(TextBlock.TextProperty, Application.Current.Resources["Text.Error.Failed"].ToString());
+                Tools.Helper.ShowNoticeOK(window, Application.Current.Resources["Text.Error"].ToString(), Application.Current.Resources["Text.Error.Failed"].ToString(), "ok");
             }
         }
 

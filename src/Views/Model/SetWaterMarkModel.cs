@@ -799,8 +799,9 @@ namespace AViewer.Views.Model
             window.templateList.ItemsSource = entities;
             window.templateList.DisplayMemberPath = "Name";
             window.templateList.SelectedIndex = beUseIndex;
-            // When only one template exists, deleting is not offered.
-            window.btnDelete.Visibility = entities.Count == 1 ? Visibility.Hidden : Visibility.Visible;
+            // Deleting is not offered when only one template exists, none is selected, or the
+            // selected one has Sort 0.
+            window.btnDelete.Visibility = entities.Count == 1 || beUseIndex < 0 || entities[beUseIndex].Sort == 0 ? Visibility.Hidden : Visibility.Visible;
         }
         private void showTemplateSetting(WaterMarkSetting setting)
         {
