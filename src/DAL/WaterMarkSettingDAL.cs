@@ -83,12 +83,12 @@ namespace AViewer.DAL
         }
 
         /// <summary>
-        /// After deleting a setting, the Sort = 0 entry is marked in use again, so a default stays
-        /// selected when the deleted one was active.
+        /// After deleting a setting, the Sort = 0 entry is marked in use when no other one is, so a
+        /// default stays selected when the deleted one was active.
         /// </summary>
         internal void Delete(WaterMarkSetting waterMarkSetting)
         {
-            string sql = "DELETE FROM WaterMarkSettings WHERE Name = @Name;UPDATE WaterMarkSettings SET BeUsed = 1 WHERE Sort=0;";
+            string sql = "DELETE FROM WaterMarkSettings WHERE Name = @Name;UPDATE WaterMarkSettings SET BeUsed = 1 WHERE Sort=0 AND NOT EXISTS (SELECT 1 FROM WaterMarkSettings WHERE BeUsed = 1);";
             SqliteParameter[] parameters = new SqliteParameter[]
             {
                 new SqliteParameter("@Name", DbType.String) { Value = waterMarkSetting.Name ?? string.Empty },

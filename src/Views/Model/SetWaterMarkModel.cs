@@ -506,8 +506,9 @@ namespace AViewer.Views.Model
             // The local list entry is found by name, so template names are expected to be unique.
             // ItemsSource is reset to null first, so the ListBox shows the changed list.
             entities.RemoveAt(entities.FindIndex(t=>t.Name == WaterMarkSetting.Name));
-            // The DAL marks the Sort 0 template in use after a delete; the first still in use otherwise.
-            beUseIndex = Math.Max(entities.FindIndex(t => t.Sort == 0 || t.BeUsed), 0);
+            // The template still in use; when the deleted one was in use, the DAL marks the Sort 0
+            // template, the first in the list.
+            beUseIndex = Math.Max(entities.FindIndex(t => t.BeUsed), 0);
             window.templateList.ItemsSource = null;
             window.templateList.ItemsSource = entities;
             // After a deletion, the first template is selected, and its settings are loaded
