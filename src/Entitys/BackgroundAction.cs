@@ -265,7 +265,6 @@ namespace AViewer.Entitys
         {
             await Task.Run(async () =>
             {
-                var ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 ResponseData responseData = await NetWorker.PostDataToURL<User>("app/version", AppData.AppUser, "", false);
 
                 if (responseData.Code == StateCode.OK)
@@ -288,14 +287,14 @@ namespace AViewer.Entitys
         /// <returns></returns>
         internal static async Task TryStartUpdataAsync(string args)
         {
-            string progressName = "AVUpdata";
+            string processName = "AVUpdata";
             // The updater is not launched again while a process with the same name is already
             // running.
-            if (Process.GetProcessesByName(progressName).Length == 0)
+            if (Process.GetProcessesByName(processName).Length == 0)
             {
                 var psInfo = new ProcessStartInfo()
                 {
-                    FileName = AppData.AppPath + progressName + ".exe",
+                    FileName = AppData.AppPath + processName + ".exe",
                     Arguments = args,
                 };
                 Process process = new Process() { StartInfo = psInfo };

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using AViewer.Tools;
-using Panel = System.Windows.Controls.UserControl;
+using UserControl = System.Windows.Controls.UserControl;
 
 namespace AViewer.Entitys
 {
@@ -15,11 +15,11 @@ namespace AViewer.Entitys
     /// </summary>
     class DragPanel
     {
-        internal Panel component;
+        internal UserControl component;
         internal System.Windows.Controls.Grid componentRoot;
         internal Base.BaseViewModel viewModel;
 
-        public DragPanel(Panel component, Base.BaseViewModel viewModel)
+        public DragPanel(UserControl component, Base.BaseViewModel viewModel)
         {
             this.component = component;
             componentRoot = (System.Windows.Controls.Grid)this.component.Content;
@@ -86,14 +86,14 @@ namespace AViewer.Entitys
                 Window window = Window.GetWindow(component);
                 // A maximized window is treated as 13 units smaller on each axis when computing
                 // the bounds.
-                double isMax = (window.WindowState == WindowState.Maximized) ? 13 : 0;
+                double maximizedInset = (window.WindowState == WindowState.Maximized) ? 13 : 0;
                 // The translate is measured from the centred position, so each limit is half the
                 // spare space minus a margin. Example: window 1000 wide, panel 400, not maximized:
                 // maxRight = 300 - 30 = 270, maxLeft = -(300 - 25) = -275.
-                double maxRight = (window.Width - component.Width - isMax) / 2 - 30;
-                double maxLeft = -1 * ((window.Width - component.Width - isMax) / 2 - 25);
-                double maxTop = (window.Height - component.Height - isMax) / 2 - 25;
-                double maxBottom = -1 * ((window.Height - component.Height - isMax) / 2 - 45);
+                double maxRight = (window.Width - component.Width - maximizedInset) / 2 - 30;
+                double maxLeft = -1 * ((window.Width - component.Width - maximizedInset) / 2 - 25);
+                double maxTop = (window.Height - component.Height - maximizedInset) / 2 - 25;
+                double maxBottom = -1 * ((window.Height - component.Height - maximizedInset) / 2 - 45);
                 // Max then Min clamps into [maxLeft, maxRight]; if the panel is wider than the
                 // window, maxLeft exceeds maxRight and the Min wins, pinning it at maxRight.
                 newXPos = Math.Max(maxLeft, newXPos);

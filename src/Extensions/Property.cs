@@ -33,9 +33,9 @@ namespace AViewer.Extensions
         /// The scales default to 1.0 so an element with nothing set is drawn at its natural size. A
         /// default of 0 would collapse it.
         /// </summary>
-        public static readonly DependencyProperty ScaleX1Property = DependencyProperty.RegisterAttached("ScaleX1", typeof(double), typeof(Property), new PropertyMetadata((double)1.0));
+        public static readonly DependencyProperty ScaleX1Property = DependencyProperty.RegisterAttached("ScaleX1", typeof(double), typeof(Property), new PropertyMetadata(1.0));
 
-        public static readonly DependencyProperty ScaleY1Property = DependencyProperty.RegisterAttached("ScaleY1", typeof(double), typeof(Property), new PropertyMetadata((double)1.0));
+        public static readonly DependencyProperty ScaleY1Property = DependencyProperty.RegisterAttached("ScaleY1", typeof(double), typeof(Property), new PropertyMetadata(1.0));
 
         public static void SetIco1(UIElement element, StreamGeometry value)
         {
@@ -127,9 +127,9 @@ namespace AViewer.Extensions
 
         public static readonly DependencyProperty Y2Property = DependencyProperty.RegisterAttached("Y2", typeof(double), typeof(Property), new PropertyMetadata((double)0));
 
-        public static readonly DependencyProperty ScaleX2Property = DependencyProperty.RegisterAttached("ScaleX2", typeof(double), typeof(Property), new PropertyMetadata((double)1.0));
+        public static readonly DependencyProperty ScaleX2Property = DependencyProperty.RegisterAttached("ScaleX2", typeof(double), typeof(Property), new PropertyMetadata(1.0));
 
-        public static readonly DependencyProperty ScaleY2Property = DependencyProperty.RegisterAttached("ScaleY2", typeof(double), typeof(Property), new PropertyMetadata((double)1.0));
+        public static readonly DependencyProperty ScaleY2Property = DependencyProperty.RegisterAttached("ScaleY2", typeof(double), typeof(Property), new PropertyMetadata(1.0));
 
         public static void SetIco2(UIElement element, StreamGeometry value)
         {

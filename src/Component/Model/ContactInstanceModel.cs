@@ -109,13 +109,13 @@ namespace AViewer.Component.Model
                 userDal.DeleteUser(Contact);
                 // Walks up the built tree WrapPanel → Expander → StackPanel set up in
                 // ContactsModel.ReadContacts; a change to that nesting breaks these casts.
-                WrapPanel contactPanl = (WrapPanel)this.contactPanl.Parent;
-                contactPanl.Children.Remove(this.contactPanl);
+                WrapPanel wrapContacts = (WrapPanel)contactPanl.Parent;
+                wrapContacts.Children.Remove(contactPanl);
                 // Removing the last contact of an initial also removes its group, and removing the
                 // last group swaps the list for the empty-state add button.
-                if (contactPanl.Children.Count == 0)
+                if (wrapContacts.Children.Count == 0)
                 {
-                    Expander expander = (Expander)contactPanl.Parent;
+                    Expander expander = (Expander)wrapContacts.Parent;
                     StackPanel rootPanel = (StackPanel)expander.Parent;
                     rootPanel.Children.Remove(expander);
                     if (rootPanel.Children.Count == 0)

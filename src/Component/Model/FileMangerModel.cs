@@ -32,7 +32,7 @@ namespace AViewer.Component.Model
         /// As the plain GetFiles and GetDirectories (hidden and system entries kept), but a folder
         /// the user may not read is skipped instead of throwing.
         /// </summary>
-        private static readonly EnumerationOptions folderOptions = new EnumerationOptions { IgnoreInaccessible = true, AttributesToSkip = 0 };
+        private static readonly EnumerationOptions folderOptions = new EnumerationOptions { IgnoreInaccessible = true, AttributesToSkip = FileAttributes.None };
         /// <summary>
         /// When false, every PRILAVEL file is skipped and the notice flag is set.
         /// </summary>
@@ -75,13 +75,13 @@ namespace AViewer.Component.Model
                     break;
                 case "btnAddFolder":
                 case "btnAddFolder2":
-                    CommonOpenFileDialog proDialog = new();
-                    proDialog.IsFolderPicker = true;
-                    if (proDialog.ShowDialog() == CommonFileDialogResult.Ok)
+                    CommonOpenFileDialog folderDialog = new();
+                    folderDialog.IsFolderPicker = true;
+                    if (folderDialog.ShowDialog() == CommonFileDialogResult.Ok)
                     {
                         // rootFoler is kept after the folder import, so files added later by the
                         // file dialog from inside this folder also get a RootPath relative to it.
-                        rootFoler = proDialog.FileName;
+                        rootFoler = folderDialog.FileName;
                         // Reset once per import, and read only after every file of the folder tree
                         // was added or filtered.
                         ShowPRILAVELFilterNotice = false;
@@ -225,7 +225,7 @@ namespace AViewer.Component.Model
             fileModel.RootPath = rootFoler.Length > 0 && (directory + "\\").StartsWith(rootFoler.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase) ? directory.Remove(0, rootFoler.Length) : "";
             FileModels.Add(fileModel);
             Style itemStyle = component.btnFiles.IsChecked.Value ? (Style)(App.Current.Resources["Template.FileThum"]) : (Style)(App.Current.Resources["Template.FileDetail"]);
-            UserControl fileItem = new UserControl { Style = (Style)itemStyle, DataContext = fileModel, ToolTip = fileModel.FileInfo.FullName };
+            UserControl fileItem = new UserControl { Style = itemStyle, DataContext = fileModel, ToolTip = fileModel.FileInfo.FullName };
             ShowControlValue(fileItem);
             component.wpFilesPanel.Children.Add(fileItem);
             // The path is recorded only after the control is added, once the file passed every

@@ -266,8 +266,7 @@ namespace AViewer.Entitys.Base
                                 }
                                 else
                                 {
-                                    FormatConvertedBitmap grayBitmapSource = Tools.Helper.ConvertToGrayBitmapSource(image);
-                                    documentThum.Source = grayBitmapSource;
+                                    documentThum.Source = Tools.Helper.ConvertToGrayBitmapSource(image);
                                 }
                                 this.AddPageCodePreview();
                             }
@@ -390,8 +389,7 @@ namespace AViewer.Entitys.Base
             List<string> fontsen = new List<string>();
             await Task.Run(() =>
             {
-                var SystemFonts = Fonts.SystemFontFamilies;
-                foreach (var font in SystemFonts)
+                foreach (var font in Fonts.SystemFontFamilies)
                 {
                     var dictionary = font.FamilyNames;
                     if (dictionary.ContainsKey(XmlLanguage.GetLanguage("zh-cn")))
@@ -410,9 +408,9 @@ namespace AViewer.Entitys.Base
             comboBox.ItemsSource = fonts;
             comboBox.SelectedIndex = 0;
 
-            fontsen = new List<string>() { "5", "5.5", "6.5", "7.5", "8", "9", "10", "10.5", "11", "12", "14", "16", "18", "20", "22", "26", "28", "36", "48", "56", "72" };
+            List<string> fontSizes = new List<string>() { "5", "5.5", "6.5", "7.5", "8", "9", "10", "10.5", "11", "12", "14", "16", "18", "20", "22", "26", "28", "36", "48", "56", "72" };
             ComboBox textSize = (window as Window).FindName("textSize") as ComboBox;
-            textSize.ItemsSource = fontsen;
+            textSize.ItemsSource = fontSizes;
             textSize.SelectedItem = "36";
         }
 
@@ -434,15 +432,15 @@ namespace AViewer.Entitys.Base
                     string[] rang = page.Split(new char[] { '-' });
                     if (rang.Length == 2)
                     {
-                        bool num1 = Int32.TryParse(rang[0], out int num1Int);
-                        bool num2 = Int32.TryParse(rang[1], out int num2Int);
+                        bool startParsed = Int32.TryParse(rang[0], out int startPage);
+                        bool endParsed = Int32.TryParse(rang[1], out int endPage);
 
-                        isPageRangError = isPageRangError ? isPageRangError : !num1;
-                        isPageRangError = isPageRangError ? isPageRangError : !num2;
+                        isPageRangError = isPageRangError ? isPageRangError : !startParsed;
+                        isPageRangError = isPageRangError ? isPageRangError : !endParsed;
 
-                        if (num1 && num2 && num1Int > 0 && num1Int <= num2Int && num2Int <= totalPage)
+                        if (startParsed && endParsed && startPage > 0 && startPage <= endPage && endPage <= totalPage)
                         {
-                            for (int k = num1Int; k <= num2Int; k++)
+                            for (int k = startPage; k <= endPage; k++)
                             {
                                 pages.Add(k);
                             }
@@ -451,12 +449,12 @@ namespace AViewer.Entitys.Base
                 }
                 else
                 {
-                    bool success = Int32.TryParse(page, out int num);
+                    bool success = Int32.TryParse(page, out int pageNumber);
                     isPageRangError = isPageRangError ? isPageRangError : !success;
 
-                    if (success && num > 0 && num <= totalPage)
+                    if (success && pageNumber > 0 && pageNumber <= totalPage)
                     {
-                        pages.Add(num);
+                        pages.Add(pageNumber);
                     }
                 }
             }

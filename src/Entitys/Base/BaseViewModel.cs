@@ -116,13 +116,13 @@ namespace AViewer.Entitys.Base
             // the shared FileModel alone: by then it may be another view model's document.
             if (disposing && AppData.FileModel != null && AppData.FileModel.FileInfo != null)
             {
-                RecentFileDAL dAL = new RecentFileDAL();
+                RecentFileDAL recentFileDAL = new RecentFileDAL();
 
                 AppData.FileModel.ZoomPercentage = OperateData.ZoomPercentage;
                 // Stores the position normalised to 100% zoom. For example, LeaveAt 3000 at 150%
                 // zoom saves 2000. A zoom of 0 would divide by zero.
                 AppData.FileModel.LeaveAt = OperateData.LeaveAt / OperateData.ZoomPercentage * 100;
-                dAL.Save(AppData.FileModel);
+                recentFileDAL.Save(AppData.FileModel);
             }
             // FileModel is shared through AppData, so explicitly disposing any view model clears the
             // document for the whole app.
