@@ -21,13 +21,13 @@ namespace AViewer.DAL
             string sql = @"SELECT * FROM Configs WHERE ConGroup <> 0 ORDER BY ConGroup;";
             var data = SQLiteHelper.Select(sql);
             List<AppConfig> configs = new List<AppConfig>();
-            foreach (var obj in data)
+            foreach (var row in data)
             {
                 AppConfig config = new AppConfig()
                 {
-                    Key = obj["ConKey"].ToString(),
-                    Value = obj["ConValue"],
-                    Group = System.Convert.ToInt16(obj["ConGroup"])
+                    Key = row["ConKey"].ToString(),
+                    Value = row["ConValue"],
+                    Group = System.Convert.ToInt16(row["ConGroup"])
                 };
                 configs.Add(config);
             }

@@ -12,9 +12,9 @@ namespace AViewer.DAL
     /// </summary>
     class RecentFileDAL
     {
-        internal void Delete(string fullname)
+        internal void Delete(string fullNames)
         {
-            string sql = @"DELETE FROM RecentFiles WHERE FullName IN (" + fullname + ");";
+            string sql = @"DELETE FROM RecentFiles WHERE FullName IN (" + fullNames + ");";
             SQLiteHelper.ExecuteNonQuery(sql);
         }
         internal void DeleteAll()
@@ -71,7 +71,7 @@ namespace AViewer.DAL
             };
             var datas = SQLiteHelper.Select(sql, commandParams);
 
-            var FileModels = new List<FileModel>();
+            var fileModels = new List<FileModel>();
             foreach (var data in datas)
             {
                 string filename = data["FullName"].ToString();
@@ -87,19 +87,19 @@ namespace AViewer.DAL
                 };
                 fileModel.Exists = fileModel.FileInfo.Exists;
                 if (fileModel.CoverImage.Length != 0) fileModel.Cover = BackgroundAction.BytesToBitmapImage(fileModel.CoverImage);
-                FileModels.Add(fileModel);
+                fileModels.Add(fileModel);
             }
-            return FileModels.OrderByDescending(f => f.LastOpenTime).ToList();
+            return fileModels.OrderByDescending(f => f.LastOpenTime).ToList();
         }
 
-        internal void UnShowFiles(string fullname)
+        internal void UnShowFiles(string fullNames)
         {
-            string sql = @"UPDATE RecentFiles SET UnShow = 1 WHERE FullName IN (" + fullname + ");";
+            string sql = @"UPDATE RecentFiles SET UnShow = 1 WHERE FullName IN (" + fullNames + ");";
             SQLiteHelper.ExecuteNonQuery(sql);
         }
-        internal void UpdateCollectFiles(bool collect, string fullname)
+        internal void UpdateCollectFiles(bool collect, string fullNames)
         {
-            string sql = string.Format(@"UPDATE RecentFiles SET IsCollected = {0} WHERE FullName IN ({1});", collect, fullname);
+            string sql = string.Format(@"UPDATE RecentFiles SET IsCollected = {0} WHERE FullName IN ({1});", collect, fullNames);
             SQLiteHelper.ExecuteNonQuery(sql);
         }
     }

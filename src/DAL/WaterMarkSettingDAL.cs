@@ -75,9 +75,9 @@ namespace AViewer.DAL
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(string.Format("INSERT INTO WaterMarkSettings (Name, Template, BeUsed, Sort) VALUES ('{0}',",
-            (string)Application.Current.Resources["Text.DefaultName"]));
+            Application.Current.Resources["Text.DefaultName"]));
             sb.Append(string.Format("'{{\"WaterMarkType\":0,\"TextContent\":\"{0}\",\"FontName\":\"微软雅黑\",\"FontSize\":\"20\",\"TextColor\":\"#FFE60012\",\"ImageFileName\":\"\",\"ImageScale\":100,\"Angle\":-30.0,\"Opacity\":50,\"PositionType\":0,\"Position\":{{\"P11\":false,\"P12\":false,\"P13\":false,\"P21\":false,\"P22\":true,\"P23\":false,\"P31\":false,\"P32\":false,\"P33\":false}}}}',",
-                (string)Application.Current.Resources["Text.DefaultTextContent"]));
+                Application.Current.Resources["Text.DefaultTextContent"]));
             sb.Append("1, 0);");
             SQLiteHelper.ExecuteNonQuery(sb.ToString());
         }

@@ -14,15 +14,15 @@ namespace AViewer.Service
         /// </summary>
         internal static PdfFont GetPdfFont(Window owner, string name, float size, out bool haseError, bool isBold = false)
         {
-            System.Drawing.FontFamily font;
+            System.Drawing.FontFamily fontFamily;
             try
             {
-                font = new System.Drawing.FontFamily(name);
+                fontFamily = new System.Drawing.FontFamily(name);
                 haseError = false;
             }
             catch
             {
-                font = System.Drawing.FontFamily.GenericSerif;
+                fontFamily = System.Drawing.FontFamily.GenericSerif;
                 haseError = true;
                 Tools.Helper.ShowNoticeOK(owner, Application.Current.Resources["Text.Error"].ToString(), Application.Current.Resources["Text.CanNotFindFont"].ToString(), "ok");
             }
@@ -30,11 +30,11 @@ namespace AViewer.Service
             System.Drawing.Font drawingFont = null;
             if (isBold)
             {
-                drawingFont = new System.Drawing.Font(font, size, System.Drawing.FontStyle.Bold);
+                drawingFont = new System.Drawing.Font(fontFamily, size, System.Drawing.FontStyle.Bold);
             }
             else
             {
-                drawingFont = new System.Drawing.Font(font, size);
+                drawingFont = new System.Drawing.Font(fontFamily, size);
             }
             // The second argument asks for a Unicode font so text outside Latin characters can be
             // drawn.

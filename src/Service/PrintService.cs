@@ -147,9 +147,8 @@ namespace AViewer.Service
         private void pdfViewer_PrintProgress(object sender, PrintProgressEventArgs args)
         {
             int pageCount = args.PageCount;
-            int pageIndex = args.PageIndex;
             // PageIndex is zero-based, so it is shifted by one for display and percentage.
-            int progress = (pageIndex + 1);
+            int progress = args.PageIndex + 1;
 
             string text = $"{Application.Current.Resources["Text.PrintintPage"]} {progress} / {pageCount}";
             // Integer percentage, e.g. page 3 of 8 gives 300 / 8 = 37; PageCount must be above
@@ -370,13 +369,11 @@ namespace AViewer.Service
                 if (printSetting.PrintPageCode.AddCode)
                 {
                     // 打印页码
-                    PdfFont font = GetPdfFont(printSetting.PrintPageCode.Font.Name, printSetting.PrintPageCode.Font.Size, out bool haseError);
+                    PdfFont font = GetPdfFont(printSetting.PrintPageCode.Font.Name, printSetting.PrintPageCode.Font.Size, out _);
                     // Page numbers use a 50 point margin, closer to the edge than the corner
                     // stamps.
                     margins = 50;
-                    int x = 0;
-                    int y = 0;
-                    Rectangle pagebounds = new Rectangle(x, y, (int)page.Size.Width, (int)page.Size.Height);
+                    Rectangle pagebounds = new Rectangle(0, 0, (int)page.Size.Width, (int)page.Size.Height);
                     // CurrentPrintIndex is the position in the printed set, not in the source
                     // document, so a range of pages numbers from the first printed page.
                     string code = Tools.Helper.GetPrintPageCode(printSetting.CurrentPrintIndex, total, printSetting);
@@ -390,15 +387,13 @@ namespace AViewer.Service
 
             PdfViewerPrinterSettings getPDFPrinterSettings()
             {
-                PdfViewerPrinterSettings setting = new PdfViewerPrinterSettings
+                return new PdfViewerPrinterSettings
                 {
                     ShowPrintStatusDialog = false,
-                    PageOrientation = (printSetting.PrintTicket.PageOrientation == PageOrientation.Portrait ? PdfViewerPrintOrientation.Portrait : PdfViewerPrintOrientation.Landscape),
+                    PageOrientation = printSetting.PrintTicket.PageOrientation == PageOrientation.Portrait ? PdfViewerPrintOrientation.Portrait : PdfViewerPrintOrientation.Landscape,
                     DocumentName = printtingFileModel.FileInfo.Name,
                     Copies = printSetting.PrintTicket.CopyCount.GetValueOrDefault()
                 };
-
-                return setting;
             }
 
             // 判断，在某些时候该文件已经被resources占用，无法进行再次操作
@@ -448,9 +443,7 @@ namespace AViewer.Service
             document.Close();
             printDocument.Close();
 
-            PdfDocumentView pdfView = null;
-
-            pdfView = new PdfDocumentView();
+            PdfDocumentView pdfView = new PdfDocumentView();
             pdfView.Load(memory);
             pdfView.PrinterSettings = getPDFPrinterSettings();
             pdfView.PrinterSettings.PageSize = PdfViewerPrintSize.ActualSize;
@@ -484,19 +477,19 @@ namespace AViewer.Service
         /// <returns></returns>
         private PdfFont GetPdfFont(string name, float size, out bool haseError)
         {
-            System.Drawing.FontFamily font;
+            System.Drawing.FontFamily fontFamily;
             try
             {
-                font = new System.Drawing.FontFamily(name);
+                fontFamily = new System.Drawing.FontFamily(name);
                 haseError = false;
             }
             catch
             {
-                font = System.Drawing.FontFamily.GenericSerif;
+                fontFamily = System.Drawing.FontFamily.GenericSerif;
                 haseError = true;
                 ShowNoticeOK(ownerWindow, "字体错误", "无法找到指定的字体。", "ok");
             }
-            return new PdfTrueTypeFont(new System.Drawing.Font(font, size), true);
+            return new PdfTrueTypeFont(new System.Drawing.Font(fontFamily, size), true);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace AViewer.Service
                     string path = outputFolder;
                     if (Convert.ToBoolean(AppData.Configs["SaveFileInFolderTree"]))
                     {
-                        path = path + $"{fileModel.RootPath}" + "\\";
+                        path = path + fileModel.RootPath + "\\";
                     }
                     if (!Directory.Exists(path))
                     {

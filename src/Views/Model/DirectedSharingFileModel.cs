@@ -330,7 +330,7 @@ namespace AViewer.Views.Model
                         }
                         if (Convert.ToBoolean(AppData.Configs["SaveFileInFolderTree"]))
                         {
-                            path = path + $"{file.RootPath}" + "\\";
+                            path = path + file.RootPath + "\\";
                         }
                         if (!Directory.Exists(path))
                         {
