@@ -47,17 +47,17 @@ namespace AViewer
             AppDBDAL appDBDAL = new AppDBDAL();
             // Checked before ReadConfig so the configuration read below finds its tables; the
             // result only decides whether default watermark settings are inserted.
-            bool isExistDb = appDBDAL.CheckDatabase();        // 检查是否存在数据库
+            bool isNewDb = appDBDAL.CheckDatabase();        // 检查是否存在数据库
 
             // Must run before any window is shown: it merges the language dictionary that the
             // error notice below reads from Current.Resources.
             ReadConfig();         // 获取配置信息
 
-            // 在存在数据库的情况下，添加默认水印设置信息
-            if (isExistDb)
+            // 在新建数据库的情况下，添加默认水印设置信息
+            if (isNewDb)
             {
-                WaterMarkSettingDAL waterMarkSetting = new WaterMarkSettingDAL();
-                waterMarkSetting.InsertDefault();
+                WaterMarkSettingDAL waterMarkSettingDAL = new WaterMarkSettingDAL();
+                waterMarkSettingDAL.InsertDefault();
             }
 
             // Runs before ShowWindow and before the certificate check, both of which read
@@ -154,7 +154,7 @@ namespace AViewer
         /// Holds the last exception that was logged, so the same exception raised again is not
         /// written to the log twice.
         /// </summary>
-        private Exception ex;
+        private Exception lastLoggedException;
         /// <summary>
         /// 未处理异常
         /// </summary>
@@ -174,9 +174,9 @@ namespace AViewer
             // Marking the exception handled keeps the application running instead of letting WPF
             // terminate it.
             e.Handled = true;  // 设置为true表示已经处理了这个异常
-            if (e.Exception != ex)
+            if (e.Exception != lastLoggedException)
             {
-                ex = e.Exception;
+                lastLoggedException = e.Exception;
                 // 记录Catch日志
                 Logger.WriteLog("产生未处理异常", e.Exception.Message, e.Exception.StackTrace);
             }

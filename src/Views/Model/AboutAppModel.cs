@@ -22,19 +22,19 @@ namespace AViewer.Views.Model
             window.hypEULA.NavigateUri = new Uri(URL.Websit + "EULA");
             window.hypPrivacyPolicy.NavigateUri = new Uri(URL.Websit + "PrivacyPolicy");
             window.hypFeedback.NavigateUri = new Uri(URL.Websit + "Feedback");
-            window.hypHome.Click += Button_Click;
-            window.hypThank.Click += Button_Click;
-            window.hypEULA.Click += Button_Click;
-            window.hypPrivacyPolicy.Click += Button_Click;
+            window.hypHome.Click += Hyperlink_Click;
+            window.hypThank.Click += Hyperlink_Click;
+            window.hypEULA.Click += Hyperlink_Click;
+            window.hypPrivacyPolicy.Click += Hyperlink_Click;
             // All five links share one handler, which opens each link's own NavigateUri.
-            window.hypFeedback.Click += Button_Click;
+            window.hypFeedback.Click += Hyperlink_Click;
 
             // 添加页面拖动移动
             window.appLogo.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
             window.tbVision.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Hyperlink)
             {

@@ -172,11 +172,11 @@ namespace AViewer.Views.Model
 
         private void SetStepDescription(FontWeight weight, string desc)
         {
-            TextBlock step = (TextBlock)window.FindName("txtDescription");
+            TextBlock description = (TextBlock)window.FindName("txtDescription");
             string stepName = string.Format("txtShareStep{0}", wizard.CurrentPageIndex);
             TextBlock stepTextBlock = (TextBlock)window.FindName(stepName);
             stepTextBlock.FontWeight = weight;
-            step.Text = desc;
+            description.Text = desc;
         }
 
         /// <summary>

@@ -390,11 +390,11 @@ namespace AViewer.Views.Model
 
         private async void ShowOpenFileDialog()
         {
-            if (Helper.ShowOpenFileDialog(false, out string[] closeFileName))
+            if (Helper.ShowOpenFileDialog(false, out string[] fileNames))
             {
                 viewerModel?.Dispose();
                 // Only the first selected file is opened, because the dialog is shown with false.
-                await CheckOpenFile(closeFileName[0]);
+                await CheckOpenFile(fileNames[0]);
             }
         }
 

@@ -192,8 +192,7 @@ namespace AViewer.Views.Model
                     break;
             }
             // Starting a URL through the shell opens it in the default browser.
-            ProcessStartInfo _psi = new ProcessStartInfo(uriToLaunch) { UseShellExecute = true };
-            Process.Start(_psi);
+            Process.Start(new ProcessStartInfo(uriToLaunch) { UseShellExecute = true });
         }
 
         /// <summary>
@@ -220,11 +219,11 @@ namespace AViewer.Views.Model
                 bitmap.Dispose();
 
                 string curContent = Application.Current.Resources["Text.PRILAVEL.TargetSharingInfo"].ToString();
-                PdfFont largeFont = PDFService.GetPdfFont(window, "微软雅黑", 20, out bool effectsApplied);
-                SizeF curFontSize = largeFont.MeasureString(curContent);
+                PdfFont largeFont = PDFService.GetPdfFont(window, "微软雅黑", 20, out _);
+                SizeF curTextSize = largeFont.MeasureString(curContent);
                 graphics.TranslateTransform(position.X, 0F);
                 // Drawing at minus half the measured width centres the title on x = 255.
-                graphics.DrawString(curContent, largeFont, PdfBrushes.Black, curFontSize.Width / -2, 0);
+                graphics.DrawString(curContent, largeFont, PdfBrushes.Black, curTextSize.Width / -2, 0);
                 // Restoring resets the origin to the page's top-left corner before the body is
                 // laid out.
                 graphics.Restore(graphicStateSaved);
@@ -240,8 +239,8 @@ namespace AViewer.Views.Model
                 graphics.TranslateTransform(0F, translateY);
                 graphics.DrawImage(jsTotalImg, 0F, 0F, 80F, 80F);
   
-                PdfFont titleFont = PDFService.GetPdfFont(window, "宋体", 14, out effectsApplied);
-                PdfFont contentFont = PDFService.GetPdfFont(window, "宋体", 14, out effectsApplied, false);
+                PdfFont titleFont = PDFService.GetPdfFont(window, "宋体", 14, out _);
+                PdfFont contentFont = PDFService.GetPdfFont(window, "宋体", 14, out _, false);
 
                 // Rows step down 30 between fields and 20 between a label and its value. The first
                 // step is 90 so the text clears the 80-point QR code drawn 40 below the top.
@@ -335,8 +334,8 @@ namespace AViewer.Views.Model
                 void checkWriteLine(string right)
                 {
                     curContent += right;
-                    curFontSize = contentFont.MeasureString(curContent);
-                    if (curFontSize.Width > 520)
+                    curTextSize = contentFont.MeasureString(curContent);
+                    if (curTextSize.Width > 520)
                     {
                         curContent = string.Empty.Equals(contentBefor) ? (right) : (contentBefor);
                         graphics.DrawString(curContent, contentFont, PdfBrushes.Black, 0F, 0F);

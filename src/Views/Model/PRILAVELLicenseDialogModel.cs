@@ -49,10 +49,10 @@ namespace AViewer.Views.Model
             window.txtModifyDocument.Visibility = AppData.FileModel.PRILAVELFile.UserLicense.Modify ? Visibility.Visible : Visibility.Collapsed;
             window.txtLimit.Text = AppData.FileModel.PRILAVELFile.UserLicense.LimitTime == DateTime.MaxValue ? Application.Current.Resources["Text.UnLimited"].ToString():  AppData.FileModel.PRILAVELFile.UserLicense.LimitTime.ToString("D");
             System.Drawing.Bitmap bitmapSender = Tools.Helper.GetQRCode(URL.UserAddress + AppData.FileModel.PRILAVELFile.Sender.UserChainID, 50, 0, System.Drawing.Color.White, System.Drawing.Color.FromArgb(255, 230, 0, 18));
-            window.imgSender.Source =(ImageSource)Tools.Helper.ConvertBitmapToImageSource(bitmapSender);
+            window.imgSender.Source = Tools.Helper.ConvertBitmapToImageSource(bitmapSender);
             bitmapSender.Dispose();
             System.Drawing.Bitmap bitmapLicense = Tools.Helper.GetQRCode(URL.PRILAVELLicense + AppData.FileModel.PRILAVELFile.BusinessAddress, 50, 0,System.Drawing.Color.White, System.Drawing.Color.Black);
-            window.imgLicense.Source = (ImageSource)Tools.Helper.ConvertBitmapToImageSource(bitmapLicense);
+            window.imgLicense.Source = Tools.Helper.ConvertBitmapToImageSource(bitmapLicense);
             bitmapLicense.Dispose();
             window.btnDownload.Click += Button_Click;
         }
@@ -85,27 +85,27 @@ namespace AViewer.Views.Model
                 PdfGraphicsState state;
                 state = page.Graphics.Save();
                 System.Drawing.Bitmap bitmap = Resources.certificate;
-                var p = new PdfBitmap(bitmap);
+                var pdfBitmap = new PdfBitmap(bitmap);
                 bitmap.Dispose();
                 // The background is rotated 90 degrees, so it is drawn at y = -532 to land back on
                 // the page; the 0.97 x scale is applied before the rotation.
                 graphics.ScaleTransform(0.97f, 1f);
                 graphics.RotateTransform(90);
-                graphics.DrawImage(p, 0, -532);
+                graphics.DrawImage(pdfBitmap, 0, -532);
                 graphics.Restore(state);
 
 
                 state = page.Graphics.Save();
                 float size = 20;
                 string content = Application.Current.Resources["Text.License"].ToString();
-                var pdfFont = Service.PDFService.GetPdfFont(window, "微软雅黑", size, out bool isBold);
+                var pdfFont = Service.PDFService.GetPdfFont(window, "微软雅黑", size, out _);
                 SizeF currentSize = pdfFont.MeasureString(content);
                 // Text centred on x = 255 by drawing it at minus half of its measured width.
                 graphics.TranslateTransform(currentPoint.X, 80);
                 graphics.DrawString(content, pdfFont, PdfBrushes.Black, currentSize.Width / -2, 0);
 
                 size = 12;
-                pdfFont = Service.PDFService.GetPdfFont(window, "宋体", size, out bool isBold2);
+                pdfFont = Service.PDFService.GetPdfFont(window, "宋体", size, out _);
                 float xTranslate = 0;
                 float xTranslate2 = 0;
                 float yTranslate = 40;
@@ -115,11 +115,10 @@ namespace AViewer.Views.Model
                 // The label ends just left of x = 255 and the code starts just right of it.
                 graphics.DrawString(content, pdfFont, PdfBrushes.Black, -currentSize.Width - 6, 0);
                 content = AppData.FileModel.PRILAVELFile.BusinessAddress;
-                currentSize = pdfFont.MeasureString(content);
                 graphics.DrawString(content, pdfFont, PdfBrushes.Black, 6, 0);
 
                 size = 16;
-                pdfFont = Service.PDFService.GetPdfFont(window, "宋体", size, out bool isBold3);
+                pdfFont = Service.PDFService.GetPdfFont(window, "宋体", size, out _);
                 // Each label row moves back by -160 then -80 and then forward by +80 for its
                 // value, so labels and values stay in two columns: -160+80 = -80 and -80+80 = 0.
                 xTranslate = -160;
@@ -280,7 +279,7 @@ namespace AViewer.Views.Model
                 graphics.DrawString(content, pdfFont, PdfBrushes.Black, 0, 0);
                 // Uses the UTC creation time as it is, not converted to local time as in the
                 // dialog.
-                content = $"{AppData.FileModel.PRILAVELFile.CreateTimeUTC.ToLongDateString()}";
+                content = AppData.FileModel.PRILAVELFile.CreateTimeUTC.ToLongDateString();
                 yTranslate = 30;
                 graphics.TranslateTransform(0, yTranslate);
                 graphics.DrawString(content, pdfFont, PdfBrushes.Black, 0, 0);
@@ -290,16 +289,16 @@ namespace AViewer.Views.Model
                 // The PDF reuses the QR images already shown in the dialog, so they must have been
                 // generated before export.
                 bitmap = Helper.ConvertImageSourceToBitmap((BitmapSource)window.imgSender.Source);
-                p = new PdfBitmap(bitmap);
+                pdfBitmap = new PdfBitmap(bitmap);
                 bitmap.Dispose();
-                graphics.DrawImage(p, 300, 610, 60, 60);
+                graphics.DrawImage(pdfBitmap, 300, 610, 60, 60);
                 bitmap = Helper.ConvertImageSourceToBitmap((BitmapSource)window.imgLicense.Source);
-                p = new PdfBitmap(bitmap);
+                pdfBitmap = new PdfBitmap(bitmap);
                 bitmap.Dispose();
-                graphics.DrawImage(p, 380, 610, 60, 60);              
+                graphics.DrawImage(pdfBitmap, 380, 610, 60, 60);              
                 graphics.Restore(state);
 
-                pdfFont = Service.PDFService.GetPdfFont(window, "宋体", 12, out bool isBold4);
+                pdfFont = Service.PDFService.GetPdfFont(window, "宋体", 12, out _);
                 content = Application.Current.Resources["Text.AViewer.Support"].ToString();
                 currentSize = pdfFont.MeasureString(content);
                 graphics.TranslateTransform(currentPoint.X, 680);

@@ -88,7 +88,7 @@ namespace AViewer.Views.Model
             window.documentView.Child = this.pdfViewerControl;
 
             /// 左侧按钮
-            Thickness thickness = new Thickness(0, 10, 0, 0); ;
+            Thickness thickness = new Thickness(0, 10, 0, 0);
             Style style = (Style)Application.Current.FindResource("icoToggleButton");
             var btnFilePageThum = Helper.JoinButton("btnFilePageThum", Application.Current.Resources["Text.FilePageThum"].ToString(), thickness, style, window.leftButtonPanel, leftTools_Click, new IcoButtonExtensionProperty()
             {
@@ -293,9 +293,9 @@ namespace AViewer.Views.Model
         /// <param name="e"></param>
         private void bottomTools_Click(object sender, RoutedEventArgs e)
         {
-            var funcBtn = (sender as Button).Name;
+            var buttonName = (sender as Button).Name;
 
-            switch (funcBtn)
+            switch (buttonName)
             {
                 case "btnFirst":
 
@@ -444,16 +444,16 @@ namespace AViewer.Views.Model
         {
             pdfViewerControl.PageRedactor.EnableRedactionMode = isOpen;
 
-            var n = pdfViewerControl.RenderTransform as TranslateTransform;
-            if (n == null)
+            var translate = pdfViewerControl.RenderTransform as TranslateTransform;
+            if (translate == null)
             {
-                n = new TranslateTransform();
-                pdfViewerControl.RenderTransform = n;
+                translate = new TranslateTransform();
+                pdfViewerControl.RenderTransform = translate;
             }
             // While redaction mode is on, the viewer is shifted up 40 units and its container is
             // grown by 40, presumably so the redaction toolbar stays out of view. Turning the mode
             // off restores the control's height.
-            n.Y = isOpen ? -40 : 0;
+            translate.Y = isOpen ? -40 : 0;
 
             var panel = (Border)pdfViewerControl.Parent;
             panel.Height = isOpen ? panel.ActualHeight + 40 : pdfViewerControl.Height;
@@ -516,8 +516,7 @@ namespace AViewer.Views.Model
             for (int i = 0; i < pdfViewerControl.LoadedDocument.Pages.Count; i++)
             {
                 List<RectangleF> list = new List<RectangleF>();
-                List<TextData> positions = new List<TextData>();
-                string totalText = pdfViewerControl.ExtractText(i, out positions);
+                string totalText = pdfViewerControl.ExtractText(i, out List<TextData> positions);
                 int start = 0;
                 int index = 0;
                 int totalLength = totalText.Length;

@@ -64,9 +64,9 @@ namespace AViewer.Views.Model
             bw.ProgressChanged += Bw_ProgressChanged;
             bw.RunWorkerCompleted += Bw_RunWorkerCompleted;
 
-            string notBusyset = Application.Current.Resources["Text.Ready"].ToString();
-            window.JobMessage.SetValue(TextBlock.TextProperty, notBusyset);
-            window.JobGroupMessage.SetValue(TextBlock.TextProperty, notBusyset);
+            string readyText = Application.Current.Resources["Text.Ready"].ToString();
+            window.JobMessage.SetValue(TextBlock.TextProperty, readyText);
+            window.JobGroupMessage.SetValue(TextBlock.TextProperty, readyText);
             // Button captions come from application resources so they follow the loaded language.
             window.btnCancel.SetValue(Property.TextProperty, Application.Current.Resources["Text.Cancel"].ToString());
             window.btnPause.SetValue(Property.TextProperty, Application.Current.Resources["Text.Pause"].ToString());
@@ -158,9 +158,8 @@ namespace AViewer.Views.Model
             try {
                 bw.ReportProgress(percentProgress, userState);
             }
-            catch(Exception ex)
+            catch (Exception)
             {
-                ex.ToString();
             }
             if (percentProgress < 0) isCanceling = true;
         }

@@ -222,14 +222,14 @@ namespace AViewer.Views.Model
             window.tbState.Text = Application.Current.Resources["Text.GetCert"].ToString();
             // A new RSA certificate request is made on every attempt.
             string csr = CAUtil.CertificateRequestWithRSA();
-            ResponseData returnValue2 = await NetWorker.PostDataToURL<string>("user/RequestCertificate", csr, ticket, false);
-            if (returnValue2.Code == StateCode.OK)
+            ResponseData returnValue = await NetWorker.PostDataToURL<string>("user/RequestCertificate", csr, ticket, false);
+            if (returnValue.Code == StateCode.OK)
             {
-                string pfx = returnValue2.JsonData["pfx"].ToString();
-                string pwd = returnValue2.JsonData["pwd"].ToString();
+                string pfx = returnValue.JsonData["pfx"].ToString();
+                string pwd = returnValue.JsonData["pwd"].ToString();
                 // Any installed certificate with the same chain id is removed before the new PFX
                 // is installed, so only one is left in the store.
-                X509Certificate2 exist = CAUtil.GetCertificateFromStore(returnValue2.JsonData["chainid"].ToString(), AppData.AppCertificateName);
+                X509Certificate2 exist = CAUtil.GetCertificateFromStore(returnValue.JsonData["chainid"].ToString(), AppData.AppCertificateName);
                 if (exist != null)
                 {
                     CAUtil.Remove(exist);

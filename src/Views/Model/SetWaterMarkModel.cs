@@ -304,9 +304,9 @@ namespace AViewer.Views.Model
             switch (((Button)sender).Name)
             {
                 case "btnOK":
-                    // getPageRang returns true when the range is invalid. Apply runs only when
+                    // checkPageRang returns true when the range is invalid. Apply runs only when
                     // there are files and the range parsed.
-                    if (FileModels.Count > 0 && !getPageRang())
+                    if (FileModels.Count > 0 && !checkPageRang())
                     {
                         tryApplyWaterMark();
                     }
@@ -430,13 +430,13 @@ namespace AViewer.Views.Model
             }
             else
             { 
-                var waterMarkSetting = window.colorBefor.Background;
+                var previousBrush = window.colorBefor.Background;
                 // Restoring works only when a previous colour was recorded. The restored colour
                 // then becomes the new previous colour.
-                if (((SolidColorBrush)waterMarkSetting).Color != (System.Windows.Media.Color)Application.Current.Resources["Transparent"])
+                if (((SolidColorBrush)previousBrush).Color != (System.Windows.Media.Color)Application.Current.Resources["Transparent"])
                 {
                     window.colorBefor.Background = window.colorNow.Background;
-                    WaterMarkSetting.TextColor = ((SolidColorBrush)waterMarkSetting).Color;
+                    WaterMarkSetting.TextColor = ((SolidColorBrush)previousBrush).Color;
                 }
             }
 
@@ -572,65 +572,65 @@ namespace AViewer.Views.Model
             }
 
             //获取页面中间的九个点
-            var centersF = Helper.GetWaterMarkCenter((int)width, (int)height);
+            var centers = Helper.GetWaterMarkCenter((int)width, (int)height);
             switch (WaterMarkSetting.PositionType)
             {
                 case 0://页面中间
-                    DrawWaterMarkAtPoint(context, centersF[1][1]);
+                    DrawWaterMarkAtPoint(context, centers[1][1]);
                     break;
                 case 1://平铺
                     for (int i = 0; i < 3; i++)
                         for (int j = 0; j < 3; j++)
-                            DrawWaterMarkAtPoint(context, centersF[i][j]);
+                            DrawWaterMarkAtPoint(context, centers[i][j]);
                     break;
                 case 2://随机
                     Random rd = new Random();
                     // Random.Next(1, 4) returns 1, 2 or 3. The result matches the 1-based Pxy
-                    // names and is shifted to 0-based for centersF.
+                    // names and is shifted to 0-based for centers.
                     int i1 = rd.Next(1, 4);
                     int j1 = rd.Next(1, 4);
                     // The chosen cell's flag is set to true and stays set, so a later switch to
                     // Custom still shows that cell.
                     typeof(Position).GetProperty($"P{i1}{j1}").SetValue(this.WaterMarkSetting.Position, true);
-                    DrawWaterMarkAtPoint(context, centersF[i1 - 1][j1 - 1]);
+                    DrawWaterMarkAtPoint(context, centers[i1 - 1][j1 - 1]);
                     break;
                 case 3://用户定义
                     
                     if (WaterMarkSetting.Position.P11)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[0][0]);
+                        DrawWaterMarkAtPoint(context, centers[0][0]);
                     }
                     if (WaterMarkSetting.Position.P12)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[0][1]);
+                        DrawWaterMarkAtPoint(context, centers[0][1]);
                     }
                     if (WaterMarkSetting.Position.P13)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[0][2]);
+                        DrawWaterMarkAtPoint(context, centers[0][2]);
                     }
                     if (WaterMarkSetting.Position.P21)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[1][0]);
+                        DrawWaterMarkAtPoint(context, centers[1][0]);
                     }
                     if (WaterMarkSetting.Position.P22)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[1][1]);
+                        DrawWaterMarkAtPoint(context, centers[1][1]);
                     }
                     if (WaterMarkSetting.Position.P23)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[1][2]);
+                        DrawWaterMarkAtPoint(context, centers[1][2]);
                     }
                     if (WaterMarkSetting.Position.P31)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[2][0]);
+                        DrawWaterMarkAtPoint(context, centers[2][0]);
                     }
                     if (WaterMarkSetting.Position.P32)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[2][1]);
+                        DrawWaterMarkAtPoint(context, centers[2][1]);
                     }
                     if (WaterMarkSetting.Position.P33)
                     {
-                        DrawWaterMarkAtPoint(context, centersF[2][2]);
+                        DrawWaterMarkAtPoint(context, centers[2][2]);
                     }
                     break;
             }
@@ -859,18 +859,18 @@ namespace AViewer.Views.Model
         /// 检查页码范围是否合法
         /// </summary>
         /// <returns>范围不合法 true</returns>
-        private bool getPageRang()
+        private bool checkPageRang()
         {
             int[] pageRang;
-            bool check = GetPageRang(window.txbPageRang.Text, out pageRang);
-            window.txbPageRang.SetValue(Property.IsErrorProperty, check);
+            bool isError = GetPageRang(window.txbPageRang.Text, out pageRang);
+            window.txbPageRang.SetValue(Property.IsErrorProperty, isError);
             // An empty parsed range leaves the earlier PageRange, such as -1 for all pages, in
             // place.
             if (pageRang.Length != 0)
             {
                 WaterMarkSetting.PageRange = pageRang;
             }
-            return check;
+            return isError;
         }
     }
 }

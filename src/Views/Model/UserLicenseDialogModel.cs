@@ -27,13 +27,13 @@ namespace AViewer.Views.Model
             window.txtMobileNumber.Text = AppData.AppUser.MobileNumber;
             window.txtIssueDate.Text = AppData.AppUser.JoinDate.ToString("D");
 
-            System.Drawing.Bitmap png = Helper.GetQRCode(URL.Websit + "?f=aviewer", 100, 0,
+            System.Drawing.Bitmap siteQRCode = Helper.GetQRCode(URL.Websit + "?f=aviewer", 100, 0,
                 System.Drawing.Color.White, System.Drawing.Color.FromArgb(255, 230, 0, 18));
-            window.imgFENRANOR.Source = Helper.ConvertBitmapToImageSource(png);
+            window.imgFENRANOR.Source = Helper.ConvertBitmapToImageSource(siteQRCode);
 
-            System.Drawing.Bitmap png2 = Helper.GetQRCode(URL.UserAddress + AppData.AppUser.UserChainID, 100, 0,
+            System.Drawing.Bitmap userQRCode = Helper.GetQRCode(URL.UserAddress + AppData.AppUser.UserChainID, 100, 0,
                 System.Drawing.Color.White, System.Drawing.Color.Black);
-            window.imgLicense.Source = Helper.ConvertBitmapToImageSource(png2);
+            window.imgLicense.Source = Helper.ConvertBitmapToImageSource(userQRCode);
 
             window.btnDeleteLocal.Click += BtnDeleteLocal_Click;
         }

@@ -119,8 +119,7 @@ namespace AViewer.Views.Model
             {
                 Owner = this.window
             };
-            // The 1 passed to both batch dialogs has a meaning defined by their models and is kept
-            // as it stands.
+            // Both batch dialogs open their preview at page 1.
             SetWaterMarkModel model = new SetWaterMarkModel(swm, 1);
             swm.DataContext = model;
             swm.ShowDialog();
@@ -174,32 +173,32 @@ namespace AViewer.Views.Model
 
         private string GetWellcomeWord()
         {
-            string resourcePath;
+            string greeting;
             if (DateTime.Now.Hour < 5)
             {
-                resourcePath = Application.Current.Resources["Text.FirstRaysForYou"].ToString();
+                greeting = Application.Current.Resources["Text.FirstRaysForYou"].ToString();
             }
             else if (DateTime.Now.Hour < 8)
             {
-                resourcePath = Application.Current.Resources["Text.ANiceDay"].ToString();
+                greeting = Application.Current.Resources["Text.ANiceDay"].ToString();
             }
             else if (DateTime.Now.Hour < 11)
             {
-                resourcePath = Application.Current.Resources["Text.GoodMorning"].ToString();
+                greeting = Application.Current.Resources["Text.GoodMorning"].ToString();
             }
             else if (DateTime.Now.Hour < 13)
             {
-                resourcePath = Application.Current.Resources["Text.GoodNoon"].ToString();
+                greeting = Application.Current.Resources["Text.GoodNoon"].ToString();
             }
             else if (DateTime.Now.Hour < 17)
             {
-                resourcePath = Application.Current.Resources["Text.GoodAfterNoon"].ToString();
+                greeting = Application.Current.Resources["Text.GoodAfterNoon"].ToString();
             }
             else
             {
-                resourcePath = Application.Current.Resources["Text.GoodNight"].ToString();
+                greeting = Application.Current.Resources["Text.GoodNight"].ToString();
             }
-            return resourcePath;
+            return greeting;
         }
         #endregion
         #region 显示最近打开过的文档名称
@@ -282,7 +281,7 @@ namespace AViewer.Views.Model
         /// </summary>
         private void CleanCollectFiles_Click(object sender, RoutedEventArgs e)
         {
-            string unShowFileName = string.Empty, otherFileName = string.Empty;
+            string deleteFileNames = string.Empty, uncollectFileNames = string.Empty;
             // Walks backwards so RemoveAt does not shift the entries still to be visited.
             // Collected entries that are already hidden from the recent list are deleted outright,
             // because clearing their favourite flag would leave them shown nowhere.
@@ -293,7 +292,7 @@ namespace AViewer.Views.Model
                     // Each path is wrapped in single quotes with embedded quotes doubled, giving a
                     // comma-separated list such as 'a.pdf','b''s.pdf', for the data layer to use
                     // as a list of values.
-                    unShowFileName += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
+                    deleteFileNames += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
                     this.recentFiles.RemoveAt(i);
                 }
                 else
@@ -302,22 +301,22 @@ namespace AViewer.Views.Model
                     // batch below, and this assignment does not go through File_CollectChanged to
                     // rebuild the panels.
                     this.recentFiles[i].IsCollected = false;
-                    otherFileName += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
+                    uncollectFileNames += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
                 }
             }
 
             RecentFileDAL recentFileDAL = new RecentFileDAL();
-            if (unShowFileName.Length > 0)
+            if (deleteFileNames.Length > 0)
             {
                 // The list always ends with a trailing comma, so an empty quoted item '' closes
                 // it; for two files the result is 'a.pdf','b.pdf',''.
-                unShowFileName += "''";
-                recentFileDAL.Delete(unShowFileName);
+                deleteFileNames += "''";
+                recentFileDAL.Delete(deleteFileNames);
             }
-            if (otherFileName.Length > 0)
+            if (uncollectFileNames.Length > 0)
             {
-                otherFileName += "''";
-                recentFileDAL.UpdateCollectFiles(false, otherFileName);
+                uncollectFileNames += "''";
+                recentFileDAL.UpdateCollectFiles(false, uncollectFileNames);
             }
 
             this.window.wpCollectPanel.Children.Clear();
@@ -336,7 +335,7 @@ namespace AViewer.Views.Model
         /// </summary>
         private void CleanRecentFiles_Click(object sender, RoutedEventArgs e)
         {
-            string unShowFileName = string.Empty, otherFileName = string.Empty;
+            string deleteFileNames = string.Empty, unShowFileNames = string.Empty;
             // Same backward walk as the favourite clear. Collected files stay in the database and
             // are only marked hidden, so they remain in the favourite panel; the rest are deleted
             // and dropped from the list.
@@ -345,25 +344,25 @@ namespace AViewer.Views.Model
                 if (this.recentFiles[i].IsCollected)
                 {
                     this.recentFiles[i].UnShow = true;
-                    otherFileName += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
+                    unShowFileNames += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
                 }
                 else
                 {
-                    unShowFileName += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
+                    deleteFileNames += $"'{this.recentFiles[i].FileInfo.FullName.Replace("'", "''")}',";
                     this.recentFiles.Remove(this.recentFiles[i]);
                 }
             }
 
             RecentFileDAL recentFileDAL = new RecentFileDAL();
-            if (unShowFileName.Length > 0)
+            if (deleteFileNames.Length > 0)
             {
-                unShowFileName += "''";
-                recentFileDAL.Delete(unShowFileName);
+                deleteFileNames += "''";
+                recentFileDAL.Delete(deleteFileNames);
             }
-            if (otherFileName.Length > 0)
+            if (unShowFileNames.Length > 0)
             {
-                otherFileName += "''";
-                recentFileDAL.UnShowFiles(otherFileName);
+                unShowFileNames += "''";
+                recentFileDAL.UnShowFiles(unShowFileNames);
             }
 
             this.window.wpFilesPanel.Children.Clear();
